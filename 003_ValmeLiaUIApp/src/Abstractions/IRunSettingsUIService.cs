@@ -1,0 +1,36 @@
+using ValmeLia.Core.Models;
+using ValmeLia.Core.Models.Enums;
+using ValmeLia.UIApp.Models;
+using System.Collections.Generic;
+
+namespace ValmeLia.UIApp.Abstractions
+{
+    public interface IRunSettingsUIService
+    {
+        TypeDefinition InitialConfiguration { get; set; }
+
+        RunSettings GetCurrentRunSelection();
+
+        void InitializeComboBoxes(List<TypeDefinition> types);
+
+        void InitializeRegionPanelUI();
+
+        void InitialzeRunSettingsPanelUI();
+
+        void LoadUnloadRunEdittingButtons();
+
+        /// <summary>
+        /// The overloads differ only in how many properties are excluded: none, one or several. The
+        /// type defaults to null in each.
+        /// </summary>
+        void RunSettingsRefresh(TypeDefinition type = null);
+
+        void RunSettingsRefresh(RunSettingsProperty excludedFilter, TypeDefinition type = null);
+
+        void RunSettingsRefresh(RunSettingsProperty[] excludedFilters, TypeDefinition type = null);
+
+        void SubscribeToEvents();
+
+        void ToggleComboBoxesEnabled();
+    }
+}

@@ -1,0 +1,28 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using ValmeLia.UIApp.Abstractions;
+using Onbox.Abstractions.V9;
+using Onbox.Revit.V9.Commands;
+
+namespace ValmeLia.UIApp.Revit.Commands.Help
+{
+    [Transaction(TransactionMode.Manual)]
+    public class ReportBugCommand : RevitAppCommand<App>
+    {
+        public override Result Execute(IContainerResolver container,
+                    ExternalCommandData commandData,
+                    ref string message,
+                    ElementSet elements)
+        {
+            IMailingService mailSevice = container.Resolve<IMailingService>();
+            // Bug reports share the recipient used for improvement ideas, so only this subject
+            // marks the mail as a bug report.
+            mailSevice.Subject = "ValmeLia - Report Bug";
+            mailSevice.Recipients.Add("tools.feedback@support.example");
+            mailSevice.Post();
+            return Result.Succeeded;
+        }
+
+    }
+}
