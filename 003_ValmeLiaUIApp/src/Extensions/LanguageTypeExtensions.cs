@@ -11,7 +11,7 @@ public static class LanguageTypeExtensions
     {
         // Each value is matched by comparing its GetLanguageRvtKey text with the enum name of
         // languageType; no match gives Unknown.
-        foreach (Language language in Enum.GetValues(typeof(LanguageType)))
+        foreach (Language language in Enum.GetValues(typeof(Language)))
         {
             var key = language.GetLanguageRvtKey();
 
