@@ -2,6 +2,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
 using ValmeLia.Core.Abstractions;
+using ValmeLia.Core.DataManager.Data.Models;
 using ValmeLia.Core.Models;
 using ValmeLia.Core.Services;
 using ValmeLia.Core.Utils;
@@ -389,6 +390,7 @@ namespace ValmeLia.UIApp
             pdHelp.AddPushButton(improvementIdeaButtonData);
             pdHelp.AddPushButton(reportBugButtonData);
             pdHelp.AddPushButton(checkForUpdatesButtonData);
+            pdHelp.AddPushButton(settingsButtonData);
             pdHelp.AddPushButton(aboutButtonData);
         }
 

@@ -17,7 +17,7 @@ public static class CableTrayExtensions
     /// <param name="connectorId">The ID of the connector to be used for the X axis</param>
     /// <exception cref="ArgumentNullException"/>
     /// <exception cref="ArgumentException"/>
-    public static void UpdateRotation(this Element cableTray, Element straight, int connectorId)
+    public static void UpdateRotation(this Element cableTray, Element straight, int connectorId = 0)
     {
         cableTray.CheckIsNotNullAndCableTrayCategory();
 

@@ -207,7 +207,7 @@ public static class ElementExtensions
     {
         // Because this method is an iterator, the category check and its exception run only when
         // enumeration starts, not at the call.
-        if (!ValidationService.IsValidCategory(element))
+        if (!Services.ValidationService.IsValidCategory(element))
         {
             throw new ArgumentException("The element is not a valid category for getting connectors.", nameof(element));
         }

@@ -25,7 +25,7 @@ namespace ValmeLia.UIApp.Models
         public bool IsSubBranchStart { get; set; }
         /// <summary>
         /// The setter recalculates FollowsFlow from the current Type. If Flow is set while Type is
-        /// still None, FollowsFlow is null.
+        /// still Undefined, FollowsFlow is null.
         /// </summary>
         public NodeFlow Flow
         {
@@ -471,7 +471,7 @@ namespace ValmeLia.UIApp.Models
         /// </summary>
         private TreeNodeType GetNodeType()
         {
-            if (Type != TreeNodeType.None)
+            if (Type != TreeNodeType.Undefined)
             {
                 return Type;
             }
@@ -619,7 +619,7 @@ namespace ValmeLia.UIApp.Models
             return result;
         }
 
-        public void Modify(Action<TreeNode> action, Guid? actionGuid)
+        public void Modify(Action<TreeNode> action, Guid? actionGuid = null)
         {
             // A null id matches only if null was queued earlier.
             if (ExecutedActions.Contains(actionGuid))

@@ -1,7 +1,7 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI.Selection;
 
-namespace ValmeLia.UIApp.Services
+namespace ValmeLia.UIApp.Revit.Filters
 {
     /// <summary>
     /// Selection filter for cable management components
@@ -14,7 +14,7 @@ namespace ValmeLia.UIApp.Services
         public bool AllowElement(Element elem)
         {
             // Only elements whose category ValidationService accepts can be picked.
-            return ValidationService.IsValidCategory(elem);
+            return Services.ValidationService.IsValidCategory(elem);
         }
 
         /// <summary>

@@ -21,13 +21,15 @@ using ValmeLia.UIApp.Extensions;
 using ValmeLia.UIApp.Models;
 using ValmeLia.UIApp.Models.Configurations;
 using ValmeLia.UIApp.Models.Enums;
-using ValmeLia.DB.DatabaseServices.Abstractions;
+using ValmeLia.DB.Abstractions;
 using Nice3point.Revit.Extensions;
 using Nice3point.Revit.Toolkit.Options;
 using Nice3point.Revit.Toolkit.Utils;
 using Onbox.Revit.V9.ExtensibleStorage;
 using Onbox.Revit.V9.ExtensibleStorage.Exceptions;
 using Revit.Async.Extensions;
+using ArgumentException = System.ArgumentException;
+using Document = Autodesk.Revit.DB.Document;
 using Group = Autodesk.Revit.DB.Group;
 using HorizontalAlignment = System.Windows.HorizontalAlignment;
 using Level = Autodesk.Revit.DB.Level;
@@ -468,7 +470,7 @@ public class CableManagementSystemFactory(
     return fittingFamilyId is null ? null : cableTrayType.Document.GetElement(fittingFamilyId).Cast<FamilySymbol>();
   }
 
-  public IEnumerable<(FittingType type, FamilySymbol symbol)> GetSystemFittings(CableTrayType cableTrayType)
+  public IEnumerable<(FittingType, FamilySymbol)> GetSystemFittings(CableTrayType cableTrayType)
   {
     if (cableTrayType is null) throw new ArgumentNullException(nameof(cableTrayType));
     // Straight is queried too, and the symbol is null for each kind the system does not store.

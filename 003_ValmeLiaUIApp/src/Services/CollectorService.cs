@@ -1,5 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
+using ValmeLia.Core.DataManager.Data.Models;
 using ValmeLia.UIApp.Abstractions;
 using ValmeLia.UIApp.Models;
 using Onbox.Revit.V9.ExtensibleStorage;

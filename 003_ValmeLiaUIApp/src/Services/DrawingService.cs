@@ -3,7 +3,7 @@ using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.UI;
 using ValmeLia.Core.Models;
 using ValmeLia.UIApp.Extensions;
-using ValmeLia.UIApp.ViewModels;
+using ValmeLia.UIApp.Abstractions;
 using Nice3point.Revit.Extensions;
 using Nice3point.Revit.Toolkit.Utils;
 using System;

@@ -7,7 +7,7 @@ using Autodesk.Revit.DB.Structure;
 using ValmeLia.Core.Models;
 using ValmeLia.Core.Models.Enums;
 using ValmeLia.UIApp.Abstractions;
-using ValmeLia.UIApp.Common;
+using ValmeLia.UIApp.Services;
 using ValmeLia.UIApp.Extensions;
 using ValmeLia.UIApp.Models;
 using ValmeLia.UIApp.Models.Configurations;
@@ -630,13 +630,13 @@ public class OverwriteService : IOverwriteService
             // Connector 0 is treated as the start and connector 1 as the end. Mapping the local
             // origin through each coordinate system gives the connector origin in model
             // coordinates.
-            Transform transform1 = connectors.GetConnector(connectorNumber: 0).CoordinateSystem;
-            Transform transform2 = connectors.GetConnector(connectorNumber: 1).CoordinateSystem;
+            Transform transform1 = connectors.GetConnector(id: 0).CoordinateSystem;
+            Transform transform2 = connectors.GetConnector(id: 1).CoordinateSystem;
             wrapper.StartPoint = transform1.OfPoint(tmpPoint);
             wrapper.EndPoint = transform2.OfPoint(tmpPoint2);
             wrapper.StartTransform = transform1;
             wrapper.EndTransform = transform2;
-            node.Element.Disconnect(out Connector startConnected, out Connector endConnected, connectorNumber1: 0, connectorNumber2: 1);
+            node.Element.Disconnect(out Connector startConnected, out Connector endConnected, startConnectionId: 0, endConnectionId: 1);
             if(startConnected != null)
             {
                 var startConnection = new Connection

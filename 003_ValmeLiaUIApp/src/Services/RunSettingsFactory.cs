@@ -5,7 +5,7 @@ using ValmeLia.Core.Models;
 using ValmeLia.Core.Models.Enums;
 using ValmeLia.UIApp.Abstractions;
 using ValmeLia.UIApp.Models;
-using Wpf.Ui.Controls;
+using ValmeLia.UIApp.Models.Enums;
 using ValmeLia.Core.Extensions;
 using Autodesk.Revit.DB;
 
@@ -45,7 +45,7 @@ namespace ValmeLia.UIApp.Services
         {
             var selection = _uiService.GetCurrentRunSelection();
 
-            if (selection.Status == OperationStatus.Failed)
+            if (selection.Status == RunSettingsStatus.Invalid)
             {
                 return null;
             }

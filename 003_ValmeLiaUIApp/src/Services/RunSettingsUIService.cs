@@ -636,7 +636,7 @@ public class RunSettingsUIService : IRunSettingsUIService
         // rejected explicitly.
         var property = Enum.GetValues(typeof(RunSettingsProperty)).Cast<RunSettingsProperty>().FirstOrDefault(i => i.GetDescription() == comboBox.Text);
 
-        if (property == RunSettingsProperty.None) return;
+        if (property == RunSettingsProperty.Undefined) return;
 
         var newValue = e.NewValue as RibbonItem;
 

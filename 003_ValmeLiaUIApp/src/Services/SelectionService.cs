@@ -3,6 +3,7 @@ using Autodesk.Revit.Exceptions;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using ValmeLia.UIApp.Abstractions;
+using ValmeLia.UIApp.Revit.Filters;
 
 namespace ValmeLia.UIApp.Services
 {
@@ -48,7 +49,7 @@ namespace ValmeLia.UIApp.Services
                     message
                 );
             }
-            catch (OperationCanceledException)
+            catch (Autodesk.Revit.Exceptions.OperationCanceledException)
             {
                 return null;
             }

@@ -82,8 +82,8 @@ namespace ValmeLia.UIApp.Services
                             },
                             options,
                             TreeStart.Closest,
-                            followScope: true,
-                            flowPoint: (options.Scope == Scope.Section) ? flowReferencePoint : treeEndLocation);
+                            calculateFlow: true,
+                            flowReferencePoint: (options.Scope == Scope.Section) ? flowReferencePoint : treeEndLocation);
         }
 
         private static XYZ? GetTreeEndLocation(TreeNode treeEnd)
@@ -450,7 +450,7 @@ namespace ValmeLia.UIApp.Services
             if (node == null)
                 return null;
 
-            var connector = TreeNode.GetConnectorConnectedToNode(node, connectors, isOriginal: true);
+            var connector = TreeNode.GetConnectorConnectedToNode(node, connectors, disconnect: true);
             if (connector == null)
                 return null;
 

@@ -249,8 +249,9 @@ public partial class TraversalTree : ITraversalTree
                 Parent = null
             };
 
-            // A section cannot start at a flex or junction, so no start node is returned.
-            if (start.Type == TreeNodeType.Flex || start.Type == TreeNodeType.Junction)
+            // A section cannot start at a change of direction or a junction, so no start node is
+            // returned.
+            if (start.Type == TreeNodeType.ChangeDirection || start.Type == TreeNodeType.Junction)
             {
                 return null;
             }
@@ -281,12 +282,12 @@ public partial class TraversalTree : ITraversalTree
         {
             if (options.ModifyInOrder)
             {
-                // Segment or dynamic nodes count when they are ends or touch an end or a section
-                // end node; one node can be added once per matching neighbour, so the list may
-                // hold duplicates.
+                // Straight or unconverted straight nodes count when they are ends or touch an end or
+                // a section end node; one node can be added once per matching neighbour, so the list
+                // may hold duplicates.
                 foreach (var endNode in tree.Nodes)
                 {
-                    if (endNode.Type == TreeNodeType.Segment || endNode.Type == TreeNodeType.Dynamic)
+                    if (endNode.Type == TreeNodeType.Straight || endNode.Type == TreeNodeType.UnconvertedStraight)
                     {
                         if (endNode.IsEnd)
                         {

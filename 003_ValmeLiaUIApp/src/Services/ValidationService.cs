@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
+using ValmeLia.Core.DataManager.Data.Models;
 using ValmeLia.Core.Extensions;
 using ValmeLia.UIApp.Models.Enums;
 using Nice3point.Revit.Extensions;

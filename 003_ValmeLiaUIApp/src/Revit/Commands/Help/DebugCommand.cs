@@ -37,7 +37,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
         private Document _doc;
         private UIDocument _uiDoc;
         private UIApplication _app;
-        private IMessageService _msgService;
+        private Abstractions.IMessageService _msgService;
         private ISelectionService _selectionService;
         private ITraversalTree _traversalTree;
         private IConversionService _conversionService;
@@ -56,7 +56,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
             _selectionService = container.Resolve<ISelectionService>();
             _traversalTree = container.Resolve<ITraversalTree>();
             _conversionService = container.Resolve<IConversionService>();
-            _msgService = container.Resolve<IMessageService>();
+            _msgService = container.Resolve<Abstractions.IMessageService>();
             _validationService = container.Resolve<IValidationService>();
             _userService = container.Resolve<IUserService>();
 
@@ -81,7 +81,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
                                 .Set("Root");
 
                         },
-                       ModifyOptionsFactory.CreateModifyRunOrderedOption(), preserveManualChanges: true
+                       ModifyOptionsFactory.CreateModifyRunOrderedOption()
                         );
 
                     return;
@@ -387,7 +387,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
                     }
 
                 },
-                ModifyOptionsFactory.CreateModifyRunOrderedOption(), TreeStart.Undefined, preserveManualChanges: true);
+                ModifyOptionsFactory.CreateModifyRunOrderedOption(), TreeStart.Undefined);
             });
 
         }
@@ -529,7 +529,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
                     node.Element.get_Parameter(BuiltInParameter.ALL_MODEL_MARK)
                     .Set(uniqTreeInfo);
 
-                }, ModifyOptionsFactory.CreateModifyRunUnorderedOption(), preserveManualChanges: false);
+                }, ModifyOptionsFactory.CreateModifyRunUnorderedOption());
 
             });
         }

@@ -13,7 +13,7 @@ using Nice3point.Revit.Toolkit.Utils;
 using ValmeLia.UIApp.Models;
 using ValmeLia.UIApp.Models.Configurations;
 using ValmeLia.UIApp.Views.Views.Error;
-using ValmeLia.UIApp.Views.Views.RunSettings;
+using ValmeLia.UIApp.Abstractions;
 
 namespace ValmeLia.UIApp.Revit.Commands.RunSettings
 {

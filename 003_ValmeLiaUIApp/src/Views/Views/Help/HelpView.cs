@@ -164,6 +164,7 @@ namespace ValmeLia.UIApp.Views.Views.Help
                 if (selectedItem.ToLower(CultureInfo.InvariantCulture).Trim() == language.ToString().ToLower(CultureInfo.InvariantCulture).Trim())
                 {
                     _helpPagesData.SetLanguage(language);
+                    Navigate(typeof(HelpPage));
                     return;
                 }
             }

@@ -33,7 +33,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Modify.Draw
 
         //Services
         private IValidationService _validationService;
-        private IMessageService _msgService;
+        private Abstractions.IMessageService _msgService;
         private IMessageFactory _msgFactory;
         private ISelectionService _selectionService;
 
@@ -63,7 +63,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Modify.Draw
             _drawingService = container.Resolve<IDrawingService>();
 
             _validationService = container.Resolve<IValidationService>();
-            _msgService = container.Resolve<IMessageService>();
+            _msgService = container.Resolve<Abstractions.IMessageService>();
             _msgFactory = container.Resolve<IMessageFactory>();
             _selectionService = container.Resolve<ISelectionService>();
 

@@ -31,7 +31,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Modify.Flip
 
             var selectionService = container.Resolve<ISelectionService>();
             var validationService = container.Resolve<IValidationService>();
-            var msgService = container.Resolve<IMessageService>();
+            var msgService = container.Resolve<Abstractions.IMessageService>();
             var msgFactory = container.Resolve<IMessageFactory>();
             var cableMngFactory = container.Resolve<ICableManagementSystemFactory>();
             var sharedParametersFactory = container.Resolve<ISharedParametersFactory<HGSharedParameterETIMClass>>();
