@@ -632,7 +632,7 @@ public class RunSettingsUIService : IRunSettingsUIService
     {
         var comboBox = sender as RibbonCombo;
 
-        // A combo whose text matches no description yields the enum's default value; only None is
+        // A combo whose text matches no description yields the enum's default value; only Undefined is
         // rejected explicitly.
         var property = Enum.GetValues(typeof(RunSettingsProperty)).Cast<RunSettingsProperty>().FirstOrDefault(i => i.GetDescription() == comboBox.Text);
 
