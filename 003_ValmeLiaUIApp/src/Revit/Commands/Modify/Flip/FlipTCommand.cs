@@ -83,7 +83,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Modify.Flip
 
                     // Disconnected before rotating. The returned partners are the ones offered
                     // back for reconnection afterwards.
-                    var electricalConnectorCollection = selectedElement.Disconnect(ConnectorType.End);
+                    var electricalConnectorCollection = selectedElement.Disconnect(ConnectorType.End).ToList();
                     // The origins come from the connector set read before disconnecting. Points on
                     // the rotation axis stay fixed, so connectors 1 and 3 keep their positions
                     // while connector 2 turns to the opposite side.
