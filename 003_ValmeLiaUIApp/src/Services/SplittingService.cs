@@ -442,6 +442,10 @@ namespace ValmeLia.UIApp.Services
             if (node.Type is TreeNodeType.Straight or TreeNodeType.UnconvertedStraight)
                 return false;
 
+            // Unions between the merged pieces are deleted too.
+            if (node.Type == TreeNodeType.Union && CanUnionBeDeleted(node))
+                return false;
+
             return true;
         }
 
