@@ -76,6 +76,19 @@ namespace ValmeLia.Tests
         }
 
         [Fact]
+        public void Split_section_picked_on_a_bend_leaves_the_run_as_it_is()
+        {
+            var (host, type, _) = DrawL();
+            var before = Model.Trays(host.Document);
+            host.UIDocument.Selection.AddPick(Model.Fittings(host.Document, null).Single(), new XYZ(4500, 0, 0) / 304.8);
+
+            Assert.Equal(Result.Succeeded, host.Run<SplitSectionCommand>());
+
+            Assert.Equal(before, Model.Trays(host.Document));
+            Assert.Empty(Model.Fittings(host.Document, Model.Symbol(host, type, FittingType.Union)));
+        }
+
+        [Fact]
         public void Split_element_posts_Revits_own_split_tool()
         {
             var (host, _, _) = DrawL();

@@ -88,7 +88,7 @@ namespace ValmeLia.UIApp.Services
 
         private static XYZ? GetTreeEndLocation(TreeNode treeEnd)
         {
-            if (!treeEnd.Element.IsValid())
+            if (treeEnd == null || !treeEnd.Element.IsValid())
                 return null;
 
             // For straights, the open connector's origin marks the real end of the run. Other
