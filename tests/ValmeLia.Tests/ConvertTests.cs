@@ -144,6 +144,25 @@ namespace ValmeLia.Tests
         }
 
         [Fact]
+        public void Revert_turns_a_vertical_tray_as_the_straight_it_replaces()
+        {
+            WithSetting(false, _ =>
+            {
+                var (host, _, trays) = Draw(new XYZ(0, 0, 0), new XYZ(1650, 0, 0), new XYZ(1650, 0, 1650), new XYZ(1650, 1650, 1650));
+                var facing = Model.Connectors(trays[1]).First().CoordinateSystem.BasisY;
+                host.UIDocument.Selection.AddPick(trays[0]);
+                host.Run<ConvertRunCommand>();
+                host.UIDocument.Selection.AddPick(Model.Fittings(host.Document, null).First(f => Math.Abs(((LocationPoint)f.Location).Point.Z * 304.8 - 130) < 1e-6));
+
+                host.Run<RevertSingleCommand>();
+
+                var vertical = Model.TrayAt(host.Document, new XYZ(1650, 0, 800));
+                Assert.True(Model.Connectors(vertical).First().CoordinateSystem.BasisY.IsAlmostEqualTo(facing));
+                Assert.True(Model.IsOneConnectedRun(host.Document));
+            });
+        }
+
+        [Fact]
         public void Revert_section_and_element_revert_only_their_scope()
         {
             WithSetting(false, _ =>

@@ -1,6 +1,7 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.UI;
+using Nice3point.Revit.Toolkit.Utils;
 using ValmeLia.Core.Models.Enums;
 using ValmeLia.Core.Services;
 using ValmeLia.UIApp.Abstractions;
@@ -86,6 +87,22 @@ namespace ValmeLia.Tests
 
             Assert.Equal(before, Model.Trays(host.Document));
             Assert.Empty(Model.Fittings(host.Document, Model.Symbol(host, type, FittingType.Union)));
+        }
+
+        [Fact]
+        public void Split_run_through_a_tee_merges_old_cuts_and_cuts_every_branch()
+        {
+            var (host, type, run) = TraversalTreeTests.DrawTree();
+            // Lengthen C to 3850 mm so that its branch needs cuts too.
+            TransactionManager.Modify(host.Document, settings => settings.Transaction.SetName("Stretch")).Commit((doc, _) =>
+                ((LocationCurve)run["C"].Location).Curve = Line.CreateBound(new XYZ(1000, 150, 0) / 304.8, new XYZ(1000, 4000, 0) / 304.8));
+            host.UIDocument.Selection.AddPick(run["B1"], new XYZ(2000, 0, 0) / 304.8);
+
+            Assert.Equal(Result.Succeeded, host.Run<SplitRunCommand>());
+
+            Assert.Equal(new[] { "0,0-850,0", "1000,150-1000,2150", "1000,2150-1000,4000", "1150,0-2850,0", "3000,150-3000,1500" }, Model.Trays(host.Document));
+            Assert.Single(Model.Fittings(host.Document, Model.Symbol(host, type, FittingType.Union)));
+            Assert.True(Model.IsOneConnectedRun(host.Document));
         }
 
         [Fact]

@@ -20,7 +20,7 @@ namespace ValmeLia.Tests
         /// A1 (0,0)-(400,0), A2 (400,0)-(850,0), T at (1000,0), B1 (1150,0)-(2850,0), B2 (3000,150)-(3000,1500),
         /// C (1000,150)-(1000,1500).
         /// </summary>
-        private static (AddInHost host, CableTrayType type, Dictionary<string, Element> run) DrawTree()
+        internal static (AddInHost host, CableTrayType type, Dictionary<string, Element> run) DrawTree()
         {
             var host = AddInHost.Start();
             var definition = host.FirstType();
