@@ -88,7 +88,7 @@ namespace ValmeLia.UIApp.Services
 
         private static XYZ? GetTreeEndLocation(TreeNode treeEnd)
         {
-            if (!treeEnd.Element.IsValid())
+            if (treeEnd == null || !treeEnd.Element.IsValid())
                 return null;
 
             // For straights, the open connector's origin marks the real end of the run. Other
@@ -440,6 +440,10 @@ namespace ValmeLia.UIApp.Services
             // Straights inside the run are about to be deleted, so they cannot anchor the new tray
             // unless they end the tree.
             if (node.Type is TreeNodeType.Straight or TreeNodeType.UnconvertedStraight)
+                return false;
+
+            // Unions between the merged pieces are deleted too.
+            if (node.Type == TreeNodeType.Union && CanUnionBeDeleted(node))
                 return false;
 
             return true;
