@@ -437,9 +437,9 @@ namespace ValmeLia.UIApp.Services
             if (node.IsEnd)
                 return true;
 
-            // Straights inside the run are about to be deleted, so they cannot anchor the new tray
-            // unless they end the tree.
-            if (node.Type is TreeNodeType.Straight or TreeNodeType.UnconvertedStraight)
+            // Straights and deletable unions inside the run are about to be deleted, so they cannot
+            // anchor the new tray unless they end the tree.
+            if (node.Type is TreeNodeType.Straight or TreeNodeType.UnconvertedStraight || (node.Type == TreeNodeType.Union && CanUnionBeDeleted(node)))
                 return false;
 
             return true;
