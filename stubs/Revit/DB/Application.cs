@@ -61,8 +61,15 @@ namespace Autodesk.Revit.ApplicationServices
             return doc;
         }
 
-        public Document OpenDocumentFile(ModelPath modelPath, OpenOptions openOptions) =>
-            throw new Exceptions.InvalidOperationException("The stand-in cannot open document files.");
+        // Opens a family file (.rfa) as a family document; the stand-in opens no project files.
+        public Document OpenDocumentFile(ModelPath modelPath, OpenOptions openOptions)
+        {
+            if (!modelPath.Path.EndsWith(".rfa", StringComparison.OrdinalIgnoreCase) || !File.Exists(modelPath.Path))
+                throw new Exceptions.InvalidOperationException("The stand-in opens only family files.");
+            var doc = new Document(this, Path.GetFileNameWithoutExtension(modelPath.Path)) { IsFamilyDocument = true };
+            DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(doc));
+            return doc;
+        }
     }
 
     public class ControlledApplication

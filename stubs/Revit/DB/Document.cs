@@ -32,7 +32,7 @@ namespace Autodesk.Revit.DB
         public string Title { get; }
         public Creation.Document Create { get; }
         public bool IsValidObject { get; internal set; } = true;
-        public bool IsFamilyDocument => false;
+        public bool IsFamilyDocument { get; internal set; }
         public View ActiveView { get; internal set; }
         public ProjectInfo ProjectInformation { get; internal set; }
         internal bool IsModifiable => Scopes.Any(s => s.IsTransaction);
