@@ -92,6 +92,32 @@ namespace ValmeLia.Tests
         }
 
         [Fact]
+        public void Overwrite_of_a_branched_converted_run_retypes_the_tee_and_converts_every_leg_again()
+        {
+            var host = AddInHost.Start();
+            var oldDefinition = host.FirstType();
+            var oldType = host.CreateSystem(oldDefinition);
+            EnumerateTests.ConvertedTeeRun(host, oldDefinition, oldType);
+            var before = Fittings(host, oldType);
+            var newDefinition = OtherType(host, oldDefinition);
+            var newType = host.CreateSystem(newDefinition);
+
+            var fittings = new FilteredElementCollector(host.Document).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().ToList();
+            var tee = fittings.Single(f => f.MEPModel.ConnectorManager.Connectors.Size == 3);
+            // A straight is picked: from a tee or elbow the section check finds no start and the run is not converted again.
+            var west = fittings.Single(f => f.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Any(c => c.Origin.IsAlmostEqualTo(new XYZ(-1500, 0, 0) / 304.8)));
+            host.Resolve<IOverwriteService>().Overwrite(west, newDefinition, newType);
+
+            Assert.Empty(new FilteredElementCollector(host.Document).OfClass(typeof(CableTray)));
+            var after = Fittings(host, newType);
+            Assert.Equal(new[] { "Horizontal Bend", "Straight", "Straight", "Straight", "Straight", "Tee" }, before.Select(f => f.Kind));
+            Assert.Equal(before.Select(f => f.Kind), after.Select(f => f.Kind));
+            Assert.True(tee.IsValidObject);
+            // Only the three leg ends stay open.
+            Assert.Equal(3, after.Sum(f => f.Open));
+        }
+
+        [Fact]
         public void Overwrite_retypes_a_lone_tray_in_place()
         {
             var host = AddInHost.Start();
