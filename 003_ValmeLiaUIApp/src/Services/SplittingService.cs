@@ -442,10 +442,6 @@ namespace ValmeLia.UIApp.Services
             if (node.Type is TreeNodeType.Straight or TreeNodeType.UnconvertedStraight || (node.Type == TreeNodeType.Union && CanUnionBeDeleted(node)))
                 return false;
 
-            // Unions between the merged pieces are deleted too.
-            if (node.Type == TreeNodeType.Union && CanUnionBeDeleted(node))
-                return false;
-
             return true;
         }
 
