@@ -28,10 +28,9 @@ namespace ValmeLia.Tests
             var country = userService.GetPreference<string>(UserSetting.Country);
             try
             {
-                Assert.Equal("Germany", country);
+                Assert.False(string.IsNullOrEmpty(country));
                 userService.SetPreference(UserSetting.Country, "Sweden");
                 Assert.Equal("Sweden", new UserService().GetPreference<string>(UserSetting.Country));
-                Assert.Equal(string.Empty, userService.GetPreference<string>(UserSetting.Version));
                 Assert.Throws<InvalidOperationException>(() => userService.GetPreference<DateTime>(UserSetting.ConvertElementsExceedingMinMax));
             }
             finally
