@@ -40,7 +40,7 @@ namespace RevitHost
             var uiApplication = new UIApplication(application) { ActiveUIDocument = new UIDocument(document) };
             for (var i = 0; i < args.Length; i++)
             {
-                var commandType = assembly.GetTypes().FirstOrDefault(t => t.Name == args[i] || t.FullName == args[i]);
+                var commandType = assembly.GetType(args[i]) ?? assembly.GetTypes().FirstOrDefault(t => t.Name == args[i]);
                 if (commandType == null || !typeof(IExternalCommand).IsAssignableFrom(commandType))
                 {
                     Console.WriteLine($"{args[i]} is not a command of the add-in. {Usage}");
@@ -57,6 +57,9 @@ namespace RevitHost
                 foreach (var dialog in TaskDialog.Shown)
                     Console.WriteLine($"  dialog \"{dialog.Title}\": {dialog.MainContent}");
                 TaskDialog.Shown.Clear();
+                foreach (var posted in uiApplication.PostedCommands)
+                    Console.WriteLine($"  posted Revit command {posted.Name}");
+                uiApplication.PostedCommands.Clear();
                 PrintChanges(before, Snapshot(document));
             }
 
