@@ -164,7 +164,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Templates
             #endregion
 
             #region Action
-            TransactionManager.Modify(doc, settings => settings.Transaction.SetName($"ValmeLia - Split {options.Scope.GetDescription()}"))
+            TransactionManager.Modify(doc, settings => settings.Transaction.SetName($"ValmeLia - Unsplit {options.Scope.GetDescription()}"))
                 .Commit(
                     (doc, transaction) =>
                     {
