@@ -28,8 +28,9 @@ namespace ValmeLia.Tests
             Assert.Equal(data.AllTypes, straight.TypeDefinitions);
             Assert.Equal(data.AllTypes, data.FilteredTypes);
             var type = data.AllTypes.Single(t => t.ShortCode == "BRX-A2");
-            Assert.Equal(("BRX", "Tray", "Aluminium", 100, 200, "Grey", 1, (int?)null, "MAT-1004"),
+            Assert.Equal(("BRX", "Tray", "Aluminium", 100, 200, "Grey", 1, (int?)200, "MAT-1004"),
                 (type.Range, type.Category, type.Material, type.Height, type.Width, type.Color, type.Channels, type.CoverSize, type.MaterialId));
+            Assert.All(data.AllTypes, t => Assert.Equal(t.Width, t.CoverSize));
             Assert.Same(range, data.TypeGetRange(type));
             Assert.Equal(new[] { "AT", "BE", "CH", "DE", "ES", "FR", "IT", "NL", "PL", "PT", "SE", "UK" }, data.GetCountriesAvailableInData().Select(c => c.Code).OrderBy(c => c));
         }
@@ -44,7 +45,7 @@ namespace ValmeLia.Tests
                 foreach (var file in Directory.GetFiles(ShippedRange))
                     File.Copy(file, Path.Combine(families, rangeFolder, Path.GetFileName(file)));
             }
-            File.AppendAllText(Path.Combine(families, "BRX.V2", "BRX_straight.txt"), "\nBRX_Tray_Steel_60_100_White_1;BRX-S1W;MAT-1000;SE\n");
+            File.AppendAllText(Path.Combine(families, "BRX.V2", "BRX_straight.txt"), "\nBRX_Tray_Steel_60_100_White_1_100;BRX-S1W;MAT-1000;SE\n");
 
             var data = new RunSettingsDataProviderService(assembly, new TypeCatalogueService());
             data.InitializeAndLoadRunSettingsData();

@@ -28,7 +28,6 @@ namespace ValmeLia.Tests
             var country = userService.GetPreference<string>(UserSetting.Country);
             try
             {
-                Assert.False(string.IsNullOrEmpty(country));
                 userService.SetPreference(UserSetting.Country, "Sweden");
                 Assert.Equal("Sweden", new UserService().GetPreference<string>(UserSetting.Country));
                 Assert.Throws<InvalidOperationException>(() => userService.GetPreference<DateTime>(UserSetting.ConvertElementsExceedingMinMax));

@@ -74,8 +74,13 @@ namespace Autodesk.Revit.UI
 
     public class ComboBoxMemberData : ButtonData
     {
+        // Revit refuses a null or empty name or text.
         public ComboBoxMemberData(string name, string text) : base(name, text)
         {
+            if (name == null || text == null)
+                throw new ArgumentNullException(name == null ? nameof(name) : nameof(text));
+            if (name.Length == 0 || text.Length == 0)
+                throw new ArgumentException("The name and the text of a combo box member may not be empty.", name.Length == 0 ? nameof(name) : nameof(text));
         }
     }
 
