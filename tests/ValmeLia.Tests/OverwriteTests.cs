@@ -104,9 +104,7 @@ namespace ValmeLia.Tests
 
             var fittings = new FilteredElementCollector(host.Document).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().ToList();
             var tee = fittings.Single(f => f.MEPModel.ConnectorManager.Connectors.Size == 3);
-            // A straight is picked: from a tee or elbow the section check finds no start and the run is not converted again.
-            var west = fittings.Single(f => f.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Any(c => c.Origin.IsAlmostEqualTo(new XYZ(-1500, 0, 0) / 304.8)));
-            host.Resolve<IOverwriteService>().Overwrite(west, newDefinition, newType);
+            host.Resolve<IOverwriteService>().Overwrite(tee, newDefinition, newType);
 
             Assert.Empty(new FilteredElementCollector(host.Document).OfClass(typeof(CableTray)));
             var after = Fittings(host, newType);

@@ -6,6 +6,7 @@ using ValmeLia.Core.Models.Enums;
 using ValmeLia.UIApp.Abstractions;
 using ValmeLia.UIApp.Models;
 using ValmeLia.UIApp.Models.Enums;
+using ValmeLia.UIApp.Revit.Commands.Help;
 using ValmeLia.UIApp.Revit.Commands.Modify.Convert;
 using ValmeLia.UIApp.Revit.Commands.Modify.Split;
 using ValmeLia.UIApp.Services;
@@ -99,6 +100,19 @@ namespace ValmeLia.Tests
                 Visit(host, run, "A2", ModifyOptionsFactory.CreateModifyRunOrderedOption(), TreeStart.Closest));
             // In section scope the walk stops at the bend.
             Assert.Equal(new[] { "B2", "E" }, Visit(host, run, "B2", ModifyOptionsFactory.CreateModifySectionOrderedOption(), TreeStart.Closest));
+        }
+
+        [Fact]
+        public void Debug_marks_the_end_tray_closest_to_the_pick_as_root()
+        {
+            var host = AddInHost.Start();
+            var definition = host.FirstType();
+            var trays = host.DrawRun(host.CreateSystem(definition), definition, new XYZ(0, 0, 0), new XYZ(3000, 0, 0), new XYZ(3000, 1000, 0), new XYZ(3500, 1000, 0));
+
+            host.UIDocument.Selection.AddPick(trays[1]);
+            Assert.Equal(Result.Succeeded, host.Run<DebugCommand>());
+
+            Assert.Equal(new[] { null, null, "Root" }, trays.Select(t => t.get_Parameter(BuiltInParameter.ALL_MODEL_MARK).AsString()));
         }
 
         [Fact]

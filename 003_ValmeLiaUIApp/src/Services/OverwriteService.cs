@@ -767,8 +767,8 @@ public class OverwriteService : IOverwriteService
     {
         bool isConverted = false;
         ElementId unionId = ElementId.InvalidElementId;
-        // This traverses only the element's section, not the whole run. If several unions are
-        // found, the last one visited is returned.
+        // This traverses the element's whole run. If several unions are found, the last one
+        // visited is returned.
         _traversalTree.Modify(element, (node) =>
         {
             //As soon as a straight is encountered, the data will writted into the variable
@@ -781,7 +781,7 @@ public class OverwriteService : IOverwriteService
             {
                 unionId = node.Element.Id;
             }
-        }, ModifyOptionsFactory.CreateModifySectionUnorderedOption());
+        }, ModifyOptionsFactory.CreateModifyRunUnorderedOption());
 
         return (isConverted, unionId);
     }

@@ -81,7 +81,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
                                 .Set("Root");
 
                         },
-                       ModifyOptionsFactory.CreateModifyRunOrderedOption()
+                       ModifyOptionsFactory.CreateModifyRunOrderedOption(), TreeStart.Closest
                         );
 
                     return;
