@@ -85,9 +85,18 @@ namespace ValmeLia.DB.Services
 
             foreach (var path in paths)
             {
-                // An invalid path throws here and stops the whole batch; only null results are
-                // skipped.
-                var doc = OpenRevitFamily(application, path);
+                // An invalid path throws here and stops the whole batch, closing the families
+                // already opened; only null results are skipped.
+                Document doc;
+                try
+                {
+                    doc = OpenRevitFamily(application, path);
+                }
+                catch
+                {
+                    documents.ForEach(d => d.Close(false));
+                    throw;
+                }
                 if (doc != null)
                     documents.Add(doc);
             }

@@ -34,13 +34,13 @@ namespace ValmeLia.UIApp.Abstractions
             if(string.IsNullOrWhiteSpace(Subject))
                 throw new ArgumentException("Subject have to be defined");
 
-            // Subject and Body are overwritten with their escaped form. Calling Post again escapes
-            // the already escaped text.
-            Subject = Uri.EscapeDataString(Subject);
-            Body = Uri.EscapeDataString(Body);
+            // Subject and Body are escaped into the link only, so calling Post again sends the same
+            // text.
+            var subject = Uri.EscapeDataString(Subject);
+            var body = Uri.EscapeDataString(Body);
             var to = string.Join(",", Recipients);
             var cc = CcRecipients.Any() ? string.Join(",", CcRecipients) : " ";
-            string mailto = $"mailto:{to}?cc={cc}&subject={Subject}&body={Body}";
+            string mailto = $"mailto:{to}?cc={cc}&subject={subject}&body={body}";
 
             Process? proc = null;
             try
@@ -54,6 +54,10 @@ namespace ValmeLia.UIApp.Abstractions
                 _msgFactory.ErrorCantOpenEmailClient();
                 return;                
             }
+
+            // No process is returned when the link was handed to a mail client already running.
+            if (proc == null)
+                return;
 
             var isRunning = false;
             int waitTime = 5000;
@@ -70,6 +74,7 @@ namespace ValmeLia.UIApp.Abstractions
                     elapsedTime += sleepTime;
                 }
             }
+            proc.Dispose();
 
 
             // The error is reported when the client was not seen running within that window.

@@ -52,7 +52,7 @@ public static class CableTrayExtensions
         var connectorWithId = connectors.GetConnector(connectorId);
         var originalXVector = connectorWithId.CoordinateSystem.BasisX;
         // AngleTo gives an unsigned angle from 0 to pi, so the direction of turn is settled below
-        // from the quadrant.
+        // from the tray axis.
         var angleToXVector = originalXVector.AngleTo(referenceVectorX);
 
         var angleInDegree = angleToXVector.ToDegrees();
@@ -67,11 +67,9 @@ public static class CableTrayExtensions
             // they are.
             var line = Line.CreateBound(locationCurve!.Curve.GetEndPoint(0), locationCurve!.Curve.GetEndPoint(1));
 
-            const int thirdQuadrant = 3;
-            const int fourthQuadrant = 4;
-            // A reference vector in the third or fourth quadrant flips the turn, so an angle of 90
-            // degrees becomes -90 degrees.
-            if(referenceVectorX.GetQuadrant() is thirdQuadrant or fourthQuadrant)
+            // The turn is positive about the tray axis. A reference vector clockwise from the
+            // original X axis flips it, so an angle of 90 degrees becomes -90 degrees.
+            if(originalXVector.CrossProduct(referenceVectorX).DotProduct(line.Direction) < 0)
             {
                 angleToXVector = -angleToXVector;
             }

@@ -215,31 +215,35 @@ public static class ConnectorsExtensions
     /// </summary>
     /// <param name="element">Element which the connectors belong to</param>
     /// <param name="connectorTypeFilter">Connector type</param>
-    /// <returns>IEnumerable<Connector/> or null if element does not have a valid connector set</returns>
+    /// <returns>The other elements' connectors that were disconnected, empty if element does not have a valid connector set</returns>
     public static IEnumerable<Connector> Disconnect(this Element element, ConnectorType connectorTypeFilter = ConnectorType.End)
     {
+        var disconnected = new List<Connector>();
         var connectors = element.CollectConnectors(connectorTypeFilter);
-        if (connectors == null || connectors.Size == 0) yield break;
+        if (connectors == null || connectors.Size == 0) return disconnected;
 
         foreach (var c in connectors)
         {
             if (c is not Connector cc || !cc.IsValidObject) continue;
 
-            // AllRefs is read once. The other elements' connectors are yielded before this
-            // connector is disconnected from every reference in it.
+            // AllRefs is read once. The other elements' connectors are collected before this
+            // connector is disconnected from each of them.
             var connectedConnectors = cc.AllRefs;
+            var others = new List<Connector>();
             foreach (var connectedConnector in connectedConnectors)
             {
                 if (connectedConnector is not Connector ccc || !ccc.IsValidObject || ccc.Owner.Id == cc.Owner.Id) continue;
-                yield return ccc;
+                others.Add(ccc);
             }
 
-            foreach (var connectedConnector in connectedConnectors)
+            foreach (var connector in others)
             {
-                var connector = connectedConnector as Connector;
                 cc.DisconnectFrom(connector);
             }
+            disconnected.AddRange(others);
         }
+
+        return disconnected;
     }
 
     /// <summary>
@@ -257,8 +261,9 @@ public static class ConnectorsExtensions
         {
             foreach (var c in connector.AllRefs)
             {
-                connectedConnector = c as Connector;
-                if (connectedConnector != null && connectedConnector.Owner.Id != connector.Owner.Id) break;
+                if (c is not Connector cc || cc.Owner.Id == connector.Owner.Id) continue;
+                connectedConnector = cc;
+                break;
             }
         }
 

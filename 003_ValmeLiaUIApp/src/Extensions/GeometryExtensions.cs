@@ -21,21 +21,29 @@ public static class GeometryExtensions
             throw new ArgumentNullException(nameof(geometry));
         }
 
-        // Only the first geometry object is inspected, and only when it is a GeometryInstance;
-        // anything else yields no solids.
-        if (geometry.FirstOrDefault() is not GeometryInstance gInst)
+        // Top-level solids are returned as they are, and a GeometryInstance yields the solids of
+        // its instance geometry.
+        foreach (var geometryObject in geometry)
         {
-            yield break;
-        }
-
-        // Instance geometry is returned in model coordinates.
-        var gInstList = gInst.GetInstanceGeometry();
-
-        foreach (var obj in gInstList)
-        {
-            if (obj is Solid solid)
+            if (geometryObject is Solid topLevelSolid)
             {
-                yield return solid;
+                yield return topLevelSolid;
+            }
+
+            if (geometryObject is not GeometryInstance gInst)
+            {
+                continue;
+            }
+
+            // Instance geometry is returned in model coordinates.
+            var gInstList = gInst.GetInstanceGeometry();
+
+            foreach (var obj in gInstList)
+            {
+                if (obj is Solid solid)
+                {
+                    yield return solid;
+                }
             }
         }
     }

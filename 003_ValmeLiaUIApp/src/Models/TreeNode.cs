@@ -217,12 +217,12 @@ namespace ValmeLia.UIApp.Models
             {
                 return StartNodeGetFlowUsingReferencePoint(startNode, flowReferencePoint);
             }
-            var childrenAndParent = startNode.ChildNodes;
+            var childrenAndParent = startNode.ChildNodes.ToList();
             if (startNode.OpenConnectors.Any())
             {
                 // With two free ends, the first is the start and the last is the end. With one
-                // free end, the first used connector is the end. With no used and no input
-                // connector, the result is null.
+                // free end, the first used connector, else the input connector, is the end. With
+                // no used and no input connector, the result is null.
                 var start = startNode.OpenConnectors.FirstOrDefault().Origin;
                 XYZ end = null;
                 if (startNode.OpenConnectors.Count() > 1)
@@ -231,14 +231,14 @@ namespace ValmeLia.UIApp.Models
                 }
                 else
                 {
-                    var connectors = startNode.UsedConnectors;
+                    var connectors = startNode.UsedConnectors.ToList();
                     if (startNode.InputConnector != null)
                     {
                         connectors.Add(startNode.InputConnector);
                     }
                     if (connectors.Any())
                     {
-                        end = startNode.UsedConnectors.FirstOrDefault().Origin;
+                        end = connectors.FirstOrDefault().Origin;
                     }
                     else
                     {

@@ -18,8 +18,8 @@ namespace ValmeLia.UIApp.Services
         where TEnumId : Enum where TEnumSharedParameters : Enum
     {
         /// <summary>
-        /// Keeps every field added by this instance, across all Create calls. Sort and filter
-        /// lookups search this list.
+        /// Keeps the fields added by the current Create call. Sort and filter lookups search this
+        /// list.
         /// </summary>
         private IList<ScheduleField> _fields;
         private IBOMConfiguration<TEnumId, TEnumSharedParameters> _configuration;
@@ -71,6 +71,7 @@ namespace ValmeLia.UIApp.Services
             schedule.Name = name;
 
             /* Fields */
+            _fields.Clear();
             AddFields(bomDefinition, doc, definition);
             // The count column is added after the definition's fields, so it is always the last
             // column.
@@ -129,9 +130,8 @@ namespace ValmeLia.UIApp.Services
             {
                 ScheduleField field = GetAssociatedScheduleField(filter.Parameter, doc);
 
-                // Filters whose parameter has no added field, or whose value type is Null, are
-                // left out without an error.
-                if (field != null && filter.FilterValueType != ScheduleFilterValueType.Null)
+                // Filters whose parameter has no added field are left out without an error.
+                if (field != null)
                 {
                     ScheduleFilter scheduleFilter = null;
                     switch (filter.FilterValueType)

@@ -362,7 +362,8 @@ public class CableManagementSystemFactory(
     {
       isLoaded =
         doc.LoadFamilySymbol(familyDef.Path, typeDef.TypeName, new FamilyLoadOptions(true), out symbol);
-      symbol!.Name = typeDef.TypeNameGenerated;
+      if (isLoaded)
+        symbol!.Name = typeDef.TypeNameGenerated;
     }
     else
     {
@@ -612,9 +613,13 @@ public class CableManagementSystemFactory(
         }
       }
     }
+    finally
+    {
+      // Unsubscribing here, whatever the prompt threw, keeps later document changes out of
+      // _newElementIds.
+      doc.Application.DocumentChanged -= OnDocumentChanged;
+    }
 
-    // Unsubscribing here keeps later document changes out of _newElementIds.
-    doc.Application.DocumentChanged -= OnDocumentChanged;
     return invalidPlacements;
   }
 
@@ -633,12 +638,18 @@ public class CableManagementSystemFactory(
         if (!symbol.IsActive) symbol.Activate();
 
         app.SupressAllWarningsStart();
-        var instance = doc.Create.NewFamilyInstance(XYZ.Zero, symbol, doc.GetLevelClosestToZero(), StructuralType.NonStructural);
-        var reference = sharedParametersFactory.GetParameter(HGSharedParameterETIMClass.ManufacturerReference, instance, "EN")
-          .AsString();
-        status = validationService.GetReferenceStatus(reference);
-        transaction.RollBack();
-        app.SupressAllWarningsEnd();
+        try
+        {
+          var instance = doc.Create.NewFamilyInstance(XYZ.Zero, symbol, doc.GetLevelClosestToZero(), StructuralType.NonStructural);
+          var reference = sharedParametersFactory.GetParameter(HGSharedParameterETIMClass.ManufacturerReference, instance, "EN")
+            .AsString();
+          status = validationService.GetReferenceStatus(reference);
+          transaction.RollBack();
+        }
+        finally
+        {
+          app.SupressAllWarningsEnd();
+        }
       });
 
     return status;
@@ -706,7 +717,7 @@ public class CableManagementSystemFactory(
       if (!validationService.IsElementValidPartOfSystem(element)) continue;
       var config = new SelectionDataConfiguration()
         { GetLevel = false, GetLevelZOffset = false, GetCableTrayType = false };
-      if (GetElementData(element, config).Definition.Equals(definition))
+      if (GetElementData(element, config).Definition?.Equals(definition) == true)
         return true;
     }
 

@@ -271,8 +271,8 @@ public partial class FlipService : IFlipService
     }
 
     /// <summary>
-    /// Walks up ancestors, skipping unions, elements without a manufacturer reference and
-    /// references not reported Valid; null when none qualifies.
+    /// Walks up ancestors, skipping unions, unconverted straights, elements without a manufacturer
+    /// reference and references not reported Valid; null when none qualifies.
     /// </summary>
     private TreeNode GetValidParent(TreeNode node)
     {
@@ -285,7 +285,7 @@ public partial class FlipService : IFlipService
                 return null;
             }
 
-            if(parent.Type is TreeNodeType.Union || node.Type is TreeNodeType.UnconvertedStraight)
+            if(parent.Type is TreeNodeType.Union || parent.Type is TreeNodeType.UnconvertedStraight)
             {
                 parent = parent.Parent;
                 continue;

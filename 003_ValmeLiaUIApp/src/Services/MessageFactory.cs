@@ -98,6 +98,7 @@ public class MessageFactory : IMessageFactory
 
         message += $"Please review your run and make any necessary changes or choose a different configuration.";
 
+        _msgService.SetTitle("ValmeLia - Overwrite errors");
         _msgService.Error(message);
     }
 

@@ -356,34 +356,40 @@ public class OverwriteService : IOverwriteService
         TransactionManager.Modify(document).Commit((doc, _) => { elbows.ForEach(e => { doc.Delete(e.Element.Id); }); });
 
         // Warnings are suppressed only when a tee or end cap reference error was found, and the
-        // matching end call is guarded by the same condition.
+        // matching end call is guarded by the same condition, even when a later step throws.
         if(report.ShowTeeReferenceError || report.ShowEndCapReferenceError)
         {
             document.Application.SupressAllWarningsStart();
         }
 
-        List<StraightWrapper> disconnected = new();
-        // DisconnectStraights is a lazy iterator that deletes each straight only after yielding
-        // it, so ToList must run inside this transaction to capture every wrapper and perform
-        // every deletion here.
-        TransactionManager.Modify(document).Commit((doc, _) => { disconnected = DisconnectStraights(doc, straights).ToList(); });
+        try
+        {
+            List<StraightWrapper> disconnected = new();
+            // DisconnectStraights is a lazy iterator that deletes each straight only after yielding
+            // it, so ToList must run inside this transaction to capture every wrapper and perform
+            // every deletion here.
+            TransactionManager.Modify(document).Commit((doc, _) => { disconnected = DisconnectStraights(doc, straights).ToList(); });
 
-        // Fittings kept in place get the new type before the straights are recreated, so the new
-        // trays reconnect to fittings that already have the new size.
-        TransactionManager.Modify(document).Commit((doc, _) => { other.ForEach(node => { OverwriteNode(node, elementSymbols, newSymbols, newCableTrayType, newDefinition); }); });
-        TransactionManager.Modify(document).Commit((doc, _) =>
+            // Fittings kept in place get the new type before the straights are recreated, so the new
+            // trays reconnect to fittings that already have the new size.
+            TransactionManager.Modify(document).Commit((doc, _) => { other.ForEach(node => { OverwriteNode(node, elementSymbols, newSymbols, newCableTrayType, newDefinition); }); });
+            TransactionManager.Modify(document).Commit((doc, _) =>
+            {
+                // RecreateStraights is also lazy; ToList inside the transaction makes sure all trays
+                // are created and reconnected before it commits.
+                report.NewStraights = RecreateStraights(newCableTrayType, newDefinition, doc, disconnected, other).ToList();
+            });
+            // Elbows are placed only after the new straights exist, because each elbow joins two of
+            // their open connectors.
+            TransactionManager.Modify(document).Commit((doc, _) => { RecreateElbows(doc, report.NewStraights, elbows, ref report); });
+            TransactionManager.Modify(document).Commit((doc, _) => { report.NewEndCaps = RecreateEndCaps(endCaps, doc, newDefinition, newCableTrayType).ToList(); });
+        }
+        finally
         {
-            // RecreateStraights is also lazy; ToList inside the transaction makes sure all trays
-            // are created and reconnected before it commits.
-            report.NewStraights = RecreateStraights(newCableTrayType, newDefinition, doc, disconnected, other).ToList();
-        });
-        // Elbows are placed only after the new straights exist, because each elbow joins two of
-        // their open connectors.
-        TransactionManager.Modify(document).Commit((doc, _) => { RecreateElbows(doc, report.NewStraights, elbows, ref report); });
-        TransactionManager.Modify(document).Commit((doc, _) => { report.NewEndCaps = RecreateEndCaps(endCaps, doc, newDefinition, newCableTrayType).ToList(); });
-        if(report.ShowTeeReferenceError || report.ShowEndCapReferenceError)
-        {
-            document.Application.SupressAllWarningsEnd();
+            if(report.ShowTeeReferenceError || report.ShowEndCapReferenceError)
+            {
+                document.Application.SupressAllWarningsEnd();
+            }
         }
 
         return report;
@@ -391,7 +397,7 @@ public class OverwriteService : IOverwriteService
 
     private static bool CheckIsEndCap(IEnumerable<(FittingType, FamilySymbol)> elementSymbols, TreeNode node)
     {
-        return node.Element.GetTypeId() == elementSymbols.FirstOrDefault((item) => item.Item1 == FittingType.End).Item2.Id;
+        return node.Element.GetTypeId() == elementSymbols.FirstOrDefault((item) => item.Item1 == FittingType.End).Item2?.Id;
     }
 
     private void RecreateElbows(Document doc, ICollection<Element> newStraights, List<ElbowWrapper> elbows, ref OverwriteReport report)
@@ -680,7 +686,8 @@ public class OverwriteService : IOverwriteService
         {
             // Junctions always receive the tee symbol of the new tray type.
             FamilySymbol newSymbol = newSymbols.FirstOrDefault((item) => item.Item1 == FittingType.Tee).Item2;
-            ChangeSymbol(node, FittingType.Tee, newSymbol, newDefinition);
+            if(newSymbol != null)
+                ChangeSymbol(node, FittingType.Tee, newSymbol, newDefinition);
             return;
         }
 
@@ -721,6 +728,11 @@ public class OverwriteService : IOverwriteService
         }
 
         (FittingType type, FamilySymbol symbol) = newSymbols.FirstOrDefault((item) => item.Item1 == currentType);
+        // The new system may have no fitting of this kind, which leaves nothing to change to.
+        if(symbol == null)
+        {
+            throw new ArgumentException($"{nameof(newSymbols)} has no fitting of Type {currentType}");
+        }
         return (type, symbol);
     }
 

@@ -102,9 +102,12 @@ namespace ValmeLia.UIApp.Services
         {
             List<TypeDefinition> filteredTypes = new();
 
-            // With no filters, FilteredTypes is left as it was rather than reset to AllTypes.
+            // With no filters, FilteredTypes is reset to AllTypes.
             if (!_filters.Any())
+            {
+                _dataProviderService.UpdateFilteredTypes(_dataProviderService.AllTypes.ToList());
                 return;
+            }
 
             foreach (var type in _dataProviderService.AllTypes)
             {

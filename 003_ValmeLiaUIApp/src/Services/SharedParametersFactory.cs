@@ -81,8 +81,8 @@ namespace ValmeLia.UIApp.Services
         /// <exception cref="InvalidDataException"></exception>
         public SharedParameterETIMGroup<TClass> GetETIMGroup(TClass etimClass)
         {
-            // Class strings that differ only in case are grouped separately but map to the same
-            // enum value, which gives more than one match here.
+            // Class strings that differ only in case share one group, so one match is expected
+            // here.
             var groups = _etimGroups.Where(g => g.EtimClass.Equals(etimClass));
 
             if (!groups.Any())
@@ -199,7 +199,7 @@ namespace ValmeLia.UIApp.Services
 
             // Runs after all rows so each ETIM group gets every valid parameter of its class.
             // Invalid parameters never form groups.
-            foreach (var etimClass in _parameters.Select(p => p.EtimClassString).Distinct())
+            foreach (var etimClass in _parameters.Select(p => p.EtimClassString).Distinct(StringComparer.OrdinalIgnoreCase))
             {
                 AddSharedParameterEtimGroup(etimClass);
             }
@@ -213,24 +213,25 @@ namespace ValmeLia.UIApp.Services
             var filteredParameters = _parameters.Where(p => p.EtimClassString.ToLower() == etimClass.ToLower());
 
             // The enum description is compared case-insensitively, and the first match wins.
-            TClass enumValue = Enum.GetValues(typeof(TClass)).Cast<TClass>().FirstOrDefault(c => c.GetDescription().ToLower() == etimClass.ToLower());
+            Enum enumValue = Enum.GetValues(typeof(TClass)).Cast<Enum>().FirstOrDefault(c => c.GetDescription().ToLower() == etimClass.ToLower());
 
             if (enumValue is null)
                 throw new InvalidOperationException($"No matching ETIM class found for '{etimClass}'.");
 
-            _etimGroups.Add(new SharedParameterETIMGroup<TClass>(enumValue, etimClass, filteredParameters));
+            _etimGroups.Add(new SharedParameterETIMGroup<TClass>((TClass)enumValue, etimClass, filteredParameters));
         }
 
         private void AddSharedParametersParameter(string row)
         {
-            // Field 1 is the GUID, field 2 the name and field 5 the group id. First throws when no
-            // group with that id has been parsed yet, and int.Parse throws on a non-numeric id.
+            // Field 1 is the GUID, field 2 the name, field 5 the group id and field 7 the
+            // description. First throws when no group with that id has been parsed yet, and
+            // int.Parse throws on a non-numeric id.
             string[] arrayRow = row.Split('\t');
             var group = _groups.First(g => g.Id == int.Parse(arrayRow[5]));
 
             Guid guid = new Guid(arrayRow[1]);
             string name = arrayRow[2];
-            string description = arrayRow[3];
+            string description = arrayRow[7];
 
             // Parameters with invalid names are still built so their names can be reported.
             bool valid = GetEtimClass(name, out TClass etimClass, out string etimClassString);
@@ -291,7 +292,7 @@ namespace ValmeLia.UIApp.Services
                 }
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>

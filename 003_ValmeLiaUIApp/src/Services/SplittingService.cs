@@ -636,6 +636,12 @@ namespace ValmeLia.UIApp.Services
             catch (ArgumentException)
             {
             }
+            catch (Autodesk.Revit.Exceptions.ArgumentException)
+            {
+            }
+            catch (Autodesk.Revit.Exceptions.InvalidOperationException)
+            {
+            }
         }
 
         /// <summary>

@@ -96,7 +96,7 @@ public partial class TraversalTree : ITraversalTree
 
         foreach (var child in elementNode.ChildNodes)
         {
-            Traverse(options, child, ref nodes, action);
+            Traverse(options, child, ref nodes, action, actionId);
         }
 
         return nodes;
@@ -294,7 +294,7 @@ public partial class TraversalTree : ITraversalTree
                             closedEnds.Add(endNode);
                         }
 
-                        var containers = endNode.ChildNodes;
+                        var containers = endNode.ChildNodes.ToList();
                         if (endNode.Parent != null)
                         {
                             containers.Add(endNode.Parent);

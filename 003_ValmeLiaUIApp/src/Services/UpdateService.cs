@@ -95,7 +95,7 @@ namespace ValmeLia.UIApp.Services
             {
                 using (var client = new WebClient())
                 {
-                    if (!Uri.TryCreate("http://updates.example/cm/UpdateValmeLia.xml", UriKind.RelativeOrAbsolute,
+                    if (!Uri.TryCreate("https://updates.example/cm/UpdateValmeLia.xml", UriKind.RelativeOrAbsolute,
                             out var uri))
                         return readSucess;
                     if (!Directory.Exists(AppConfig.TempDirPath))

@@ -37,6 +37,13 @@ namespace Autodesk.Revit.DB
         public ProjectInfo ProjectInformation { get; internal set; }
         internal bool IsModifiable => Scopes.Any(s => s.IsTransaction);
 
+        // Closes the document without saving; it is no longer valid afterwards.
+        public bool Close(bool saveModified)
+        {
+            IsValidObject = false;
+            return true;
+        }
+
         internal IEnumerable<Element> Elements => _elements.Where(e => !e.Deleted);
 
         internal Category GetCategory(BuiltInCategory category)

@@ -225,11 +225,11 @@ namespace Autodesk.Revit.Creation
         public FamilyInstance NewUnionFitting(Connector connector1, Connector connector2)
         {
             if (connector1 == null || connector2 == null || connector1.Origin.DistanceTo(connector2.Origin) > 1e-6)
-                throw new System.ArgumentException("The connectors are not coincident.");
+                throw new Exceptions.ArgumentException("The connectors are not coincident.");
             if (connector1.CoordinateSystem.BasisZ.DotProduct(connector2.CoordinateSystem.BasisZ) > -1 + 1e-6)
-                throw new System.ArgumentException("The connectors are not opposite.");
+                throw new Exceptions.ArgumentException("The connectors are not opposite.");
             var symbol = FittingSymbol(connector1, BuiltInParameter.RBS_CABLETRAY_CROSS_TYPE) ?? FittingSymbol(connector2, BuiltInParameter.RBS_CABLETRAY_CROSS_TYPE)
-                ?? throw new System.ArgumentException("The cable tray type has no union fitting.");
+                ?? throw new Exceptions.InvalidOperationException("The cable tray type has no union fitting.");
             if (connector1.IsConnectedTo(connector2))
                 connector1.DisconnectFrom(connector2);
             var union = PlaceFitting(symbol, FacingPlacement(connector1), connector1);

@@ -142,7 +142,7 @@ namespace Autodesk.Revit.DB
             return new Line(endpoint1, endpoint2);
         }
 
-        internal XYZ Direction => (_p1 - _p0).Normalize();
+        public XYZ Direction => (_p1 - _p0).Normalize();
         public override XYZ GetEndPoint(int index) => index == 0 ? _p0 : _p1;
         public override double Length => _p0.DistanceTo(_p1);
 

@@ -61,7 +61,7 @@ namespace ValmeLia.Core.Extensions
 
             try
             {
-                Stream stream = assembly.GetEmbeddedResourceStream(resourcePath);
+                using Stream stream = assembly.GetEmbeddedResourceStream(resourcePath);
                 if (stream == Stream.Null) throw new ArgumentNullException("Resource with given path not found.");
 
                 if (stream != Stream.Null)
@@ -70,7 +70,7 @@ namespace ValmeLia.Core.Extensions
                     image.BeginInit();
                     image.StreamSource = stream;
                     // OnLoad decodes the whole stream during EndInit, so the image stays usable
-                    // even though the stream is not kept by this method.
+                    // after the stream is disposed.
                     image.CacheOption = BitmapCacheOption.OnLoad;
                     image.EndInit();
                 }

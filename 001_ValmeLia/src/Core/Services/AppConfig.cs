@@ -102,11 +102,11 @@ namespace ValmeLia.Core.Services
         };
 
         /// <summary>
-        /// The version shown is this build's Version constant, fixed when the type initialises.
+        /// The text is a format string: {0} takes the version that is available.
         /// </summary>
         public static readonly Dictionary<string, string> MessagesUpdateInitMutliLanguage = new Dictionary<string, string>
         {
-            {Language.EnglishGB.GetLanguageRvtKey(), $"A new version of the ValmeLia is available: v{Version}\nDo you want to download it now?" }
+            {Language.EnglishGB.GetLanguageRvtKey(), "A new version of the ValmeLia is available: v{0}\nDo you want to download it now?" }
         };
 
         public static readonly Dictionary<string, string> MessagesUpdateDownloadMultiLanguage = new Dictionary<string, string>()

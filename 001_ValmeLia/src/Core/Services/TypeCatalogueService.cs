@@ -44,8 +44,8 @@ namespace ValmeLia.Core.Services
 
             for (int i = 1; i < lines.Length; i++)
             {
-                // Only truly empty lines are skipped; a whitespace-only line is parsed as a row.
-                if (string.IsNullOrEmpty(lines[i]))
+                // Empty and whitespace-only lines are skipped.
+                if (string.IsNullOrWhiteSpace(lines[i]))
                 {
                     continue;
                 }

@@ -334,7 +334,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
                 sharedEdgePoint.Visualize(doc);
 
             });
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -406,7 +406,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
 
                     if (startNode.OpenConnectors.Any()) return startNode.OpenConnectors.FirstOrDefault().Origin;
 
-                    List<TreeNode> otherNodes = startNode.ChildNodes;
+                    List<TreeNode> otherNodes = startNode.ChildNodes.ToList();
                     if (startNode.Parent != null) otherNodes.Add(startNode.Parent);
                     foreach (TreeNode neighbor in otherNodes)
                     {

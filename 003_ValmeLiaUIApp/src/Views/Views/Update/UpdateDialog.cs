@@ -243,9 +243,13 @@ namespace ValmeLia.UIApp.Views.Views.Update
 
             webClient.DownloadFileCompleted += (sender, e) =>
             {
+                webClient.Dispose();
                 if (e.Error != null)
                 {
                     DynamicMessage = "Error occurred during download:\n" + e.Error.Message;
+                    ProgressBarVisibility = false;
+                    PostponeBtnEnabled = true;
+                    DownloadBtnEnabled = true;
                     return;
                 }
                 DynamicMessage = String.IsNullOrEmpty(UpdateFile.MessagesUpdateDownloadMultiLanguage) ?

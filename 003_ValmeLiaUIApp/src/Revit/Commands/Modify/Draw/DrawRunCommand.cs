@@ -145,7 +145,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Modify.Draw
                             refLevel,
                             refLevelOffset,
                             _doc.ActiveView);
-                        loadSuccess = true;
+                        loadSuccess = _tempCableTray != null;
                     }
                     catch (System.Exception ex)
                     {
