@@ -3,9 +3,11 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Onbox.Abstractions.V9;
 using Onbox.Revit.V9.Commands;
+using ValmeLia.Core.Models.Enums;
 using ValmeLia.Core.Services;
 using ValmeLia.DB.Abstractions;
 using ValmeLia.UIApp;
+using ValmeLia.UIApp.Models.SharedParameters;
 using ValmeLia.UIApp.Revit.Commands.Availability;
 using ValmeLia.UIApp.Services;
 using Xunit;
@@ -50,6 +52,16 @@ namespace ValmeLia.Tests
 
         private static void SetEditing(bool value) =>
             typeof(RunSettingsUIService).GetProperty(nameof(RunSettingsUIService.RunSettingsEnabled)).SetValue(null, value);
+
+        [Fact]
+        public void The_shared_parameter_file_is_refused_when_a_class_describes_no_known_parameter()
+        {
+            var configuration = new SharedParametersConfiguration("Data.UnknownClass_SharedParameters.txt");
+
+            var error = Assert.Throws<InvalidDataException>(() =>
+                new SharedParametersFactory<HGSharedParameterETIMClass>(configuration, typeof(AppTests).Assembly));
+            Assert.Contains("Name: EF999999 - Unknown", error.Message);
+        }
 
         [Fact]
         public void Shutdown_removes_the_temp_folder_with_its_content()

@@ -1,5 +1,9 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Nice3point.Revit.Toolkit.Utils;
+using ValmeLia.Core.Models.Enums;
+using ValmeLia.UIApp.Abstractions;
+using ValmeLia.UIApp.Models;
 using ValmeLia.UIApp.Revit.Commands.BOM;
 using Xunit;
 
@@ -44,6 +48,7 @@ namespace ValmeLia.Tests
 
             var filters = Enumerable.Range(0, definition.GetFilterCount()).Select(definition.GetFilter).ToList();
             Assert.Equal(("Run Id", ScheduleFilterType.HasValue), (Heading(definition, filters[0].FieldId), filters[0].FilterType));
+            Assert.Equal((ScheduleFilterType.NotEqual, null), (filters[1].FilterType, filters[1].GetStringValue()));
             Assert.Equal(new[] { "Not_Compatible", "Not_Existing", "Commercial_Status_Issues", "NO REFERENCE FOUND", "Union - Group of references" },
                 filters.Where(f => f.FilterType == ScheduleFilterType.NotContains).Select(f => f.GetStringValue()));
             Assert.All(filters.Skip(1), f => Assert.Equal("Manufacturer Reference", Heading(definition, f.FieldId)));
@@ -65,6 +70,24 @@ namespace ValmeLia.Tests
                 "RAL Number", "Material", "Colour", "Number of Covers", "Halogen Free" }, Fields(definition).Select(f => f.ColumnHeading));
             Assert.True(definition.IsItemized);
             Assert.Equal(new[] { "Run Id", "Position Id" },
+                Enumerable.Range(0, definition.GetSortGroupFieldCount()).Select(i => Heading(definition, definition.GetSortGroupField(i).FieldId)));
+        }
+
+        [Fact]
+        public void One_service_sorts_a_second_schedule_by_its_own_fields()
+        {
+            var host = AddInHost.Start();
+            host.CreateSystem(host.FirstType());
+            var bomService = host.Resolve<IBOMService<BOMId, HGSharedParameterETIMClass>>();
+
+            TransactionManager.Modify(host.Document).Commit((doc, _) =>
+            {
+                bomService.Create(bomService.NewBOM(BOMId.Installation), doc, "Installation");
+                bomService.Create(bomService.NewBOM(BOMId.Order), doc, "Order");
+            });
+
+            var definition = Schedules(host).Single(s => s.Name == "Order").Definition;
+            Assert.Equal(new[] { "Run Id", "Manufacturer Reference", "Length" },
                 Enumerable.Range(0, definition.GetSortGroupFieldCount()).Select(i => Heading(definition, definition.GetSortGroupField(i).FieldId)));
         }
 

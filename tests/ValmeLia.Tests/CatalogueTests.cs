@@ -98,12 +98,16 @@ namespace ValmeLia.Tests
         }
 
         [Fact]
-        public void Filters_narrow_the_types_by_property_and_country_and_clearing_keeps_the_country()
+        public void Filters_narrow_the_types_by_property_and_country_and_clearing_keeps_the_country_or_restores_all()
         {
             var host = AddInHost.Start();
             var data = host.Resolve<IRunSettingsDataProviderService>();
             var filtering = host.Resolve<IRunSettingsFilteringService>();
             string[] Codes() => data.FilteredTypes.Select(t => t.ShortCode).OrderBy(c => c).ToArray();
+
+            filtering.AddFilter(RunSettingsProperty.Material, "Steel");
+            filtering.Clear();
+            Assert.Equal(data.AllTypes, data.FilteredTypes);
 
             filtering.AddFilter(RunSettingsProperty.Country, "Germany");
             Assert.Equal(5, data.FilteredTypes.Count);
