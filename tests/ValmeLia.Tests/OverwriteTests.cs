@@ -1,6 +1,7 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.UI;
+using Nice3point.Revit.Toolkit.Utils;
 using Onbox.Revit.V9.ExtensibleStorage;
 using ValmeLia.Core.DataManager.Data.Models;
 using ValmeLia.Core.Models;
@@ -30,6 +31,18 @@ namespace ValmeLia.Tests
                 .Select(f => (kinds[host.Document.GetElement(f.GetTypeId()).UniqueId], ((LocationPoint)f.Location).Point,
                     f.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Count(c => !c.IsConnected)))
                 .OrderBy(f => f.Item1).ToList();
+        }
+
+        // Takes one kind (as stored, e.g. "End Cap") out of a system's stored family list, as for a range without it.
+        private static void Unconfigure(AddInHost host, CableTrayType system, string kind)
+        {
+            var storage = host.Resolve<IRevitJsonStorage<ValmeLiaSystemDataExtensions>>();
+            TransactionManager.Modify(host.Document).Commit((doc, _) =>
+            {
+                var data = storage.Load(system);
+                data.Families.Remove(data.Families.Single(f => f.Value == kind).Key);
+                storage.Save(system, data);
+            });
         }
 
         [Fact]
@@ -130,6 +143,48 @@ namespace ValmeLia.Tests
             Assert.Equal(newType.Id, tray.GetTypeId());
             Assert.Equal(newDefinition.Width, tray.get_Parameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM).AsDouble() * 304.8, 6);
             Assert.Equal(newDefinition.Height, tray.get_Parameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM).AsDouble() * 304.8, 6);
+        }
+
+        [Fact]
+        public void Overwrite_retypes_a_lone_straight_in_place_when_the_old_system_has_no_end_cap()
+        {
+            var host = AddInHost.Start();
+            var oldDefinition = host.FirstType();
+            var oldType = host.CreateSystem(oldDefinition);
+            host.UIDocument.Selection.AddPick(host.DrawRun(oldType, oldDefinition, new XYZ(0, 0, 0), new XYZ(1500, 0, 0)).Single());
+            Assert.Equal(Result.Succeeded, host.Run<ConvertRunCommand>());
+            var straight = Model.Fittings(host.Document, null).Single();
+            var newDefinition = OtherType(host, oldDefinition);
+            var newType = host.CreateSystem(newDefinition);
+            Unconfigure(host, oldType, "End Cap");
+
+            host.Resolve<IOverwriteService>().Overwrite(straight, newDefinition, newType);
+
+            Assert.True(straight.IsValidObject);
+            Assert.Equal(Model.Symbol(host, newType, FittingType.Straight), straight.GetTypeId());
+            Assert.Equal(newDefinition.Width, straight.LookupParameter("Cable Tray Width").AsDouble() * 304.8, 6);
+        }
+
+        [Fact]
+        public void Overwrite_keeps_the_old_type_of_a_bend_the_new_system_lacks_and_retypes_the_rest_of_the_run()
+        {
+            var host = AddInHost.Start();
+            var oldDefinition = host.FirstType();
+            var oldType = host.CreateSystem(oldDefinition);
+            // A tray ending in an inside vertical bend whose riser has been removed.
+            var trays = host.DrawRun(oldType, oldDefinition, new XYZ(0, 0, 0), new XYZ(1650, 0, 0), new XYZ(1650, 0, 1650));
+            TransactionManager.Modify(host.Document).Commit((doc, _) => doc.Delete(trays[1].Id));
+            var newDefinition = OtherType(host, oldDefinition);
+            var newType = host.CreateSystem(newDefinition);
+            Unconfigure(host, newType, "Inside Vertical Bend");
+
+            host.Resolve<IOverwriteService>().Overwrite(trays[0], newDefinition, newType);
+
+            var tray = new FilteredElementCollector(host.Document).OfClass(typeof(CableTray)).Cast<CableTray>().Single();
+            Assert.Equal(newType.Id, tray.GetTypeId());
+            Assert.Equal(newDefinition.Width, tray.get_Parameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM).AsDouble() * 304.8, 6);
+            Assert.Equal(Model.Symbol(host, oldType, FittingType.InsideVerticalBend), Model.Fittings(host.Document, null).Single().GetTypeId());
+            Assert.True(Model.IsOneConnectedRun(host.Document));
         }
 
         [Fact]

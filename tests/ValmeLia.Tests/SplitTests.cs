@@ -148,6 +148,26 @@ namespace ValmeLia.Tests
             Assert.Equal(2, Model.Fittings(host.Document, Model.Symbol(host, type, FittingType.Union)).Count);
             Assert.True(Model.IsOneConnectedRun(host.Document));
         }
+
+        [Fact]
+        public void Unsplit_turns_a_merged_vertical_section_as_its_pieces()
+        {
+            var host = AddInHost.Start();
+            var definition = host.FirstType();
+            // A riser of 4370 mm off a leg that runs west, so that its X axis lies along -Y.
+            var trays = host.DrawRun(host.CreateSystem(definition), definition, new XYZ(0, 0, 0), new XYZ(-1650, 0, 0), new XYZ(-1650, 0, 4500));
+            var facing = Model.Connectors(trays[1]).First().CoordinateSystem.BasisY;
+            host.UIDocument.Selection.AddPick(trays[0], XYZ.Zero);
+            host.Run<SplitRunCommand>();
+            host.UIDocument.Selection.AddPick(Model.TrayAt(host.Document, new XYZ(-1650, 0, 1000)));
+
+            Assert.Equal(Result.Succeeded, host.Run<UnsplitRunCommand>());
+
+            var riser = Model.TrayAt(host.Document, new XYZ(-1650, 0, 3000));
+            Assert.Equal(4370, Math.Round(((LocationCurve)riser.Location).Curve.Length * 304.8, 6));
+            Assert.True(Model.Connectors(riser).First().CoordinateSystem.BasisY.IsAlmostEqualTo(facing));
+            Assert.True(Model.IsOneConnectedRun(host.Document));
+        }
     }
 
     /// <summary>Reads the model back for the assertions (lengths in millimetres).</summary>
