@@ -41,6 +41,20 @@ namespace ValmeLia.Tests
         }
 
         [Fact]
+        public void Split_run_leaves_the_pieces_unjoined_when_the_tray_type_has_no_union()
+        {
+            var (host, type, trays) = DrawL();
+            TransactionManager.Modify(host.Document, settings => settings.Transaction.SetName("No union")).Commit((_, _) =>
+                type.get_Parameter(BuiltInParameter.RBS_CABLETRAY_CROSS_TYPE).Set(ElementId.InvalidElementId));
+            host.UIDocument.Selection.AddPick(trays[0], new XYZ(100, 0, 0) / 304.8);
+
+            Assert.Equal(Result.Succeeded, host.Run<SplitRunCommand>());
+
+            Assert.Equal(new[] { "0,0-2000,0", "2000,0-4000,0", "4000,0-4350,0", "4500,150-4500,2150", "4500,2150-4500,3000" }, Model.Trays(host.Document));
+            Assert.Empty(Model.Fittings(host.Document, Model.Symbol(host, type, FittingType.Union)));
+        }
+
+        [Fact]
         public void Split_section_cuts_only_the_picked_section_starting_from_the_picked_end()
         {
             var (host, type, trays) = DrawL();
