@@ -146,26 +146,6 @@ namespace ValmeLia.Tests
         }
 
         [Fact]
-        public void Overwrite_retypes_a_lone_straight_in_place_when_the_old_system_has_no_end_cap()
-        {
-            var host = AddInHost.Start();
-            var oldDefinition = host.FirstType();
-            var oldType = host.CreateSystem(oldDefinition);
-            host.UIDocument.Selection.AddPick(host.DrawRun(oldType, oldDefinition, new XYZ(0, 0, 0), new XYZ(1500, 0, 0)).Single());
-            Assert.Equal(Result.Succeeded, host.Run<ConvertRunCommand>());
-            var straight = Model.Fittings(host.Document, null).Single();
-            var newDefinition = OtherType(host, oldDefinition);
-            var newType = host.CreateSystem(newDefinition);
-            Unconfigure(host, oldType, "End Cap");
-
-            host.Resolve<IOverwriteService>().Overwrite(straight, newDefinition, newType);
-
-            Assert.True(straight.IsValidObject);
-            Assert.Equal(Model.Symbol(host, newType, FittingType.Straight), straight.GetTypeId());
-            Assert.Equal(newDefinition.Width, straight.LookupParameter("Cable Tray Width").AsDouble() * 304.8, 6);
-        }
-
-        [Fact]
         public void Overwrite_keeps_the_old_type_of_a_bend_the_new_system_lacks_and_retypes_the_rest_of_the_run()
         {
             var host = AddInHost.Start();
@@ -184,6 +164,28 @@ namespace ValmeLia.Tests
             Assert.Equal(newType.Id, tray.GetTypeId());
             Assert.Equal(newDefinition.Width, tray.get_Parameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM).AsDouble() * 304.8, 6);
             Assert.Equal(Model.Symbol(host, oldType, FittingType.InsideVerticalBend), Model.Fittings(host.Document, null).Single().GetTypeId());
+            Assert.True(Model.IsOneConnectedRun(host.Document));
+        }
+
+        [Fact]
+        public void Overwrite_retypes_a_run_with_an_end_cap_when_the_old_system_has_no_end_cap()
+        {
+            var host = AddInHost.Start();
+            var oldDefinition = host.FirstType();
+            var oldType = host.CreateSystem(oldDefinition);
+            var trays = host.DrawRun(oldType, oldDefinition, new XYZ(0, 0, 0), new XYZ(3000, 0, 0), new XYZ(3000, 2000, 0));
+            var factory = host.Resolve<ICableManagementSystemFactory>();
+            host.UIDocument.AddPlacement(XYZ.Zero);
+            factory.PlaceFitting(factory.GetSystemFitting(oldType, FittingType.End), oldDefinition, host.UIDocument);
+            var newDefinition = OtherType(host, oldDefinition);
+            var newType = host.CreateSystem(newDefinition);
+            Unconfigure(host, oldType, "End Cap");
+
+            host.Resolve<IOverwriteService>().Overwrite(trays[1], newDefinition, newType);
+
+            var runTrays = new FilteredElementCollector(host.Document).OfClass(typeof(CableTray)).Cast<CableTray>().ToList();
+            Assert.All(runTrays, t => Assert.Equal(newType.Id, t.GetTypeId()));
+            Assert.Equal(2, runTrays.Count);
             Assert.True(Model.IsOneConnectedRun(host.Document));
         }
 

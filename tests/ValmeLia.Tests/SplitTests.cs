@@ -163,8 +163,10 @@ namespace ValmeLia.Tests
             Assert.True(Model.IsOneConnectedRun(host.Document));
         }
 
-        [Fact]
-        public void Unsplit_turns_a_merged_vertical_section_as_its_pieces()
+        [Theory]
+        [InlineData(1000)]
+        [InlineData(4300)]
+        public void Unsplit_turns_a_merged_vertical_section_as_its_pieces_from_either_end(double pickHeight)
         {
             var host = AddInHost.Start();
             var definition = host.FirstType();
@@ -173,7 +175,7 @@ namespace ValmeLia.Tests
             var facing = Model.Connectors(trays[1]).First().CoordinateSystem.BasisY;
             host.UIDocument.Selection.AddPick(trays[0], XYZ.Zero);
             host.Run<SplitRunCommand>();
-            host.UIDocument.Selection.AddPick(Model.TrayAt(host.Document, new XYZ(-1650, 0, 1000)));
+            host.UIDocument.Selection.AddPick(Model.TrayAt(host.Document, new XYZ(-1650, 0, pickHeight)));
 
             Assert.Equal(Result.Succeeded, host.Run<UnsplitRunCommand>());
 

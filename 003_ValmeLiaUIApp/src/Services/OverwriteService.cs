@@ -686,8 +686,7 @@ public class OverwriteService : IOverwriteService
         {
             // Junctions always receive the tee symbol of the new tray type.
             FamilySymbol newSymbol = newSymbols.FirstOrDefault((item) => item.Item1 == FittingType.Tee).Item2;
-            if(newSymbol != null)
-                ChangeSymbol(node, FittingType.Tee, newSymbol, newDefinition);
+            ChangeSymbol(node, FittingType.Tee, newSymbol, newDefinition);
             return;
         }
 
@@ -719,7 +718,7 @@ public class OverwriteService : IOverwriteService
             throw new ArgumentException($"node can only contain Elements convertible to FamilyInstance");
         }
 
-        (FittingType currentType, _) = elementSymbols.FirstOrDefault((item) => item.Item2.Id == currentFamilySymbol.Id);
+        (FittingType currentType, _) = elementSymbols.FirstOrDefault((item) => item.Item2?.Id == currentFamilySymbol.Id);
         // An undefined fitting type means the symbol has no matching fitting in the old system, so
         // no counterpart can be looked up in the new one.
         if(currentType == FittingType.Undefined)

@@ -375,8 +375,8 @@ namespace ValmeLia.UIApp.Services
 
             if (section.Orientation == Orientation.Vertical)
             {
-                // Vertical trays need the first piece's connector frame, so the merged tray keeps
-                // the same rotation.
+                // Vertical trays need the first piece's connector frame at the section start, so
+                // the merged tray keeps the same rotation.
                 section.Transform = GetSectionTransform(firstStraight, section.StartPoint);
             }
 
@@ -385,7 +385,7 @@ namespace ValmeLia.UIApp.Services
 
         private Transform GetSectionTransform(TreeNode startNode, XYZ startPoint)
         {
-            var startConnector = startNode.Element.CollectConnectors().GetConnector();
+            var startConnector = startNode.Element.CollectConnectors().GetClosest(startPoint);
             return startConnector.CoordinateSystem;
         }
 
