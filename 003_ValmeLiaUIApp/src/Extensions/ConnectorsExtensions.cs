@@ -68,7 +68,7 @@ public static class ConnectorsExtensions
     /// <summary>
     /// Gets a connector from the set with the specified ID.
     /// </summary>
-    public static Connector GetConnector(this ConnectorSet connectors, int id = 0)
+    public static Connector GetConnector(this ConnectorSet connectors, int id)
     {
         if (connectors == null) throw new ArgumentNullException(nameof(connectors));
 
