@@ -39,7 +39,7 @@ namespace ValmeLia.Core.Extensions
                 if (stream == Stream.Null) throw new ArgumentNullException("Resource with given path not found.");
 
                 using StreamReader reader = new StreamReader(stream);
-                json = reader.ReadToEnd(); ;
+                json = reader.ReadToEnd();
             }
             catch (Exception ex)
             {

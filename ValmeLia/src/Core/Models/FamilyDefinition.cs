@@ -13,14 +13,14 @@ namespace ValmeLia.Core.Models
         public FittingType Type { get; }
         public string FamilyName { get; }
         public string Path { get; }
-        private string _systemTypeIdenfier { set; get; }
+        private string _systemTypeIdentifier { set; get; }
         public FamilyDefinition(string familyName, string path, string rangePath)
         {
             FamilyName = familyName;
             Path = path;
             RangePath = rangePath;
             // The identifier must be set before GetSystemType, which reads it.
-            _systemTypeIdenfier = GetSystemTypeIdentifier();
+            _systemTypeIdentifier = GetSystemTypeIdentifier();
             Type = GetSystemType();
         }
 
@@ -32,7 +32,7 @@ namespace ValmeLia.Core.Models
             {
                 // This is an exact, case-sensitive match against a lowercased identifier, so only
                 // lowercase fitting identifiers can match. No match gives Undefined.
-                if(value.GetFittingIdentifier() == _systemTypeIdenfier)
+                if(value.GetFittingIdentifier() == _systemTypeIdentifier)
                 {
                     return value;
                 }

@@ -50,15 +50,15 @@ namespace ValmeLia.Core.Services
             // equal a resource name in strings exactly. A value with no named member yields its
             // number as the key.
             ResourceManager resourceManager = strings.ResourceManager;
-            string localizationMessage = localizationKey.ToString();
-            if (string.IsNullOrWhiteSpace(localizationMessage))
+            string resourceKey = localizationKey.ToString();
+            if (string.IsNullOrWhiteSpace(resourceKey))
             {
                 throw new ArgumentException($"{nameof(localizationKey)} is missing description" +
                                             $" attribute or is invalid.");
             }
 
             // Retrieve the localized string based on the key
-            string localizedString = resourceManager.GetString(localizationMessage);
+            string localizedString = resourceManager.GetString(resourceKey);
 
             // GetString without a culture uses the thread's CurrentUICulture, so strings.Culture
             // does not apply here. A missing key raises an exception rather than returning null.
@@ -68,7 +68,7 @@ namespace ValmeLia.Core.Services
             }
             else
             {
-                throw new InvalidOperationException($"Localization key '{localizationMessage}' not found in the localization file.");
+                throw new InvalidOperationException($"Localization key '{resourceKey}' not found in the localization file.");
             }
         }
     }

@@ -60,11 +60,10 @@ namespace ValmeLia.Core.Utils
         /// Reads the top directory and, when asked, only its immediate subdirectories; deeper
         /// levels are not searched. A blank filter lists every file.
         /// </summary>
-        public static List<string> GetFilesFromDirectory(string directoryPath, bool procesSubdirectories = false, string filter = "")
+        public static List<string> GetFilesFromDirectory(string directoryPath, bool processSubdirectories = false, string filter = "")
         {
             List<string> files = string.IsNullOrWhiteSpace(filter) ? Directory.GetFiles(directoryPath).ToList() : Directory.GetFiles(directoryPath, filter).ToList();
-            List<string> subDirectories = new List<string>();
-            if (procesSubdirectories)
+            if (processSubdirectories)
             {
                 List<string> directories = Directory.GetDirectories(directoryPath).ToList();
                 List<string> subdirectoryFiles = new List<string>();
