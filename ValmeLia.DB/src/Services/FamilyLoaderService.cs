@@ -40,14 +40,14 @@ namespace ValmeLia.DB.Services
             var types = new List<string>();
             // Throws if the catalogue file is missing; the first line is always treated as a
             // header, so an empty file yields an empty list.
-            using (var _reader = new StreamReader(cataloguePath))
+            using (var reader = new StreamReader(cataloguePath))
             {
                 //skip headers
-                _reader.ReadLine();
+                reader.ReadLine();
 
-                while (!_reader.EndOfStream)
+                while (!reader.EndOfStream)
                 {
-                    var familyTypeLine = _reader.ReadLine();
+                    var familyTypeLine = reader.ReadLine();
                     // Only the first semicolon-separated field is the type name; a blank first
                     // field is skipped, so empty lines add nothing.
                     var values = familyTypeLine.Split(';');
