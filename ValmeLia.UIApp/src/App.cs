@@ -69,7 +69,7 @@ namespace ValmeLia.UIApp
             _dataProviderService.InitializeAndLoadRunSettingsData();
             // Panels appear on the tab in creation order. The run settings panel comes first, the
             // command panels next, and the region panel last.
-            _uiService.InitialzeRunSettingsPanelUI();
+            _uiService.InitializeRunSettingsPanelUI();
             _uiService.InitializeComboBoxes(_dataProviderService.AllTypes);
             InitializeCommandPanels(uiApp);
             _uiService.InitializeRegionPanelUI();
@@ -100,7 +100,7 @@ namespace ValmeLia.UIApp
         private void SubscribeToEvents(UIControlledApplication uiApp)
         {
             _uiService.SubscribeToEvents();
-            uiApp.ControlledApplication.DocumentOpened += OnDocumentOpenend;
+            uiApp.ControlledApplication.DocumentOpened += OnDocumentOpened;
             uiApp.ControlledApplication.DocumentClosed += OnDocumentClosed;
         }
 
@@ -238,7 +238,7 @@ namespace ValmeLia.UIApp
                 AvailabilityClassName = typeof(AvailableWhenNotEditingRunConfiguration).FullName
             };
             
-            PushButtonData converSectionPb = new PushButtonData("converSectionButtonData", "Convert section", executingAssembly.Location, typeof(ConvertSectionCommand).FullName)
+            PushButtonData convertSectionPb = new PushButtonData("converSectionButtonData", "Convert section", executingAssembly.Location, typeof(ConvertSectionCommand).FullName)
             {
                 Image = ConvertSectionSmall,
                 LargeImage = ConvertSectionLarge,
@@ -254,7 +254,7 @@ namespace ValmeLia.UIApp
                 AvailabilityClassName = typeof(AvailableWhenNotEditingRunConfiguration).FullName
             };
             
-            convertPanel.AddStackedItems(convertRunPb, converSectionPb, convertElementPb);
+            convertPanel.AddStackedItems(convertRunPb, convertSectionPb, convertElementPb);
             
             // Revert command panel
             var revertPanel = uiApp.CreateRibbonPanel("ValmeLia", "Revert options");
@@ -438,7 +438,7 @@ namespace ValmeLia.UIApp
             // All registrations and storage configuration must be complete before the Resolve
             // calls below. Resolving earlier could construct services before their dependencies
             // are registered.
-            CreateExtansibleStoraBuilder();
+            CreateExtensibleStorageBuilder();
 
             // The UI and data-provider services are singletons, so these references are the same
             // instances the rest of the app receives.
@@ -453,7 +453,7 @@ namespace ValmeLia.UIApp
         /// read back while the GUID, name and layout stay the same. Giving a schema a new GUID
         /// starts a separate, empty schema instead of reusing the old data.
         /// </summary>
-        private void CreateExtansibleStoraBuilder()
+        private void CreateExtensibleStorageBuilder()
         {
             _container
                 .CreateExtensibleStorageBuilder()
@@ -490,7 +490,7 @@ namespace ValmeLia.UIApp
         {
         }
 
-        private void OnDocumentOpenend(object sender, DocumentOpenedEventArgs e)
+        private void OnDocumentOpened(object sender, DocumentOpenedEventArgs e)
         {
         }
 
@@ -622,16 +622,16 @@ namespace ValmeLia.UIApp
                 
                 using (MemoryStream memoryStreamTarget = new MemoryStream())
                 {
-                    var remainingCount = 0;
+                    var bytesRead = 0;
                     do
                     {
                         // Read returns 0 only at the end of the stream. Shorter reads before that
                         // are written out as they come, so the loop works for any size. For
                         // example, 10,000 bytes arrive as 4096, 4096, 1808, then 0.
-                        remainingCount = decompressionStream.Read(buffer, 0, buffSize);
-                        if (remainingCount > 0)
-                            memoryStreamTarget.Write(buffer, 0, remainingCount);
-                    } while (remainingCount > 0);
+                        bytesRead = decompressionStream.Read(buffer, 0, buffSize);
+                        if (bytesRead > 0)
+                            memoryStreamTarget.Write(buffer, 0, bytesRead);
+                    } while (bytesRead > 0);
 
                     return Assembly.Load(memoryStreamTarget.ToArray());
                 }

@@ -15,9 +15,9 @@ namespace ValmeLia.UIApp.Abstractions
 
         void InitializeRegionPanelUI();
 
-        void InitialzeRunSettingsPanelUI();
+        void InitializeRunSettingsPanelUI();
 
-        void LoadUnloadRunEdittingButtons();
+        void LoadUnloadRunEditingButtons();
 
         /// <summary>
         /// The overloads differ only in how many properties are excluded: none, one or several. The

@@ -23,9 +23,9 @@ namespace ValmeLia.UIApp.ContainerExtensions
             var configuration = new BOMConfiguration<BOMId, HGSharedParameterETIMClass>();
             // There are three column sizes: small 15 mm, medium 30 mm and large 40 mm. In each
             // size the grid width and the sheet width are kept equal.
-            var fieldGridFormattingS = new BOMFieldFormatting { GridColumnWidth = UnitExtensions.FromMillimeters(15d), SheetCulumnWidth = UnitExtensions.FromMillimeters(15d) };
-            var fieldGridFormattingM = new BOMFieldFormatting { GridColumnWidth = UnitExtensions.FromMillimeters(30d), SheetCulumnWidth = UnitExtensions.FromMillimeters(30d) };
-            var fieldGridFormattingL = new BOMFieldFormatting { GridColumnWidth = UnitExtensions.FromMillimeters(40d), SheetCulumnWidth = UnitExtensions.FromMillimeters(40d) };
+            var fieldGridFormattingS = new BOMFieldFormatting { GridColumnWidth = UnitExtensions.FromMillimeters(15d), SheetColumnWidth = UnitExtensions.FromMillimeters(15d) };
+            var fieldGridFormattingM = new BOMFieldFormatting { GridColumnWidth = UnitExtensions.FromMillimeters(30d), SheetColumnWidth = UnitExtensions.FromMillimeters(30d) };
+            var fieldGridFormattingL = new BOMFieldFormatting { GridColumnWidth = UnitExtensions.FromMillimeters(40d), SheetColumnWidth = UnitExtensions.FromMillimeters(40d) };
 
             var headerStyle = new TableCellStyle { BackgroundColor = new Color(144, 200, 255), IsFontBold = true, FontVerticalAlignment = VerticalAlignmentStyle.Middle };
             // Each header property set above is paired with an override flag. Keep the two in step

@@ -7,27 +7,27 @@ namespace ValmeLia.UIApp.Extensions
     public static class ApplicationExtensions
     {
         /// <summary>
-        /// Must be paired with SupressAllWarningsEnd. Each start adds another subscription of the
+        /// Must be paired with SuppressAllWarningsEnd. Each start adds another subscription of the
         /// same handler, and each end removes one.
         /// </summary>
-        public static void SupressAllWarningsStart(this Application app)
+        public static void SuppressAllWarningsStart(this Application app)
         {
             if (app == null)
             {
                 throw new ArgumentNullException("app");
             }
-            app.FailuresProcessing += SupressAllWarnings;
+            app.FailuresProcessing += SuppressAllWarnings;
         }
-        public static void SupressAllWarningsEnd(this Application app)
+        public static void SuppressAllWarningsEnd(this Application app)
         {
             if (app == null)
             {
                 throw new ArgumentNullException("app");
             }
-            app.FailuresProcessing -= SupressAllWarnings;
+            app.FailuresProcessing -= SuppressAllWarnings;
         }
 
-        private static void SupressAllWarnings(object sender, FailuresProcessingEventArgs e)
+        private static void SuppressAllWarnings(object sender, FailuresProcessingEventArgs e)
         {
             // Only warnings are deleted. Errors still go through normal failure handling in every
             // transaction while the handler is attached.

@@ -390,7 +390,7 @@ public static class ElementExtensions
     }
 
     /// <param name="fitting">Element fitting.</param>
-    public static (double FittingHeight, double FittingWidth)? GetCabltrayFittingDimensions(
+    public static (double FittingHeight, double FittingWidth)? GetCableTrayFittingDimensions(
         this Element fitting)
     {
         if (fitting == null)

@@ -47,10 +47,10 @@ public static class RibbonPanelExtensions
     /// <param name="panel">The RibbonPanel to search.</param>
     /// <param name="name">The name (or partial name) of the RibbonItem to retrieve.</param>
     /// <param name="containingRowPanel">Outputs the RibbonRowPanel containing the RibbonItem, if applicable.</param>
-    /// <param name="lookRibonRowPanels">Specifies whether to search within RibbonRowPanels (default is true).</param>
+    /// <param name="lookRibbonRowPanels">Specifies whether to search within RibbonRowPanels (default is true).</param>
     /// <returns>The RibbonItem of the specified type and name, or default if not found.</returns>
     /// <exception cref="ArgumentNullException">Thrown when the <paramref name="panel"/> parameter is null.</exception>
-    public static T GetAdWinRibbonItem<T>(this RibbonPanel panel, string name, out RibbonRowPanel containingRowPanel, bool lookRibonRowPanels = true)
+    public static T GetAdWinRibbonItem<T>(this RibbonPanel panel, string name, out RibbonRowPanel containingRowPanel, bool lookRibbonRowPanels = true)
     {
         // Stays null unless the match is found inside a row panel.
         containingRowPanel = null;
@@ -68,7 +68,7 @@ public static class RibbonPanelExtensions
             {
                 // When false, each row panel and every item in it is skipped, so only top-level
                 // items can match.
-                if (lookRibonRowPanels)
+                if (lookRibbonRowPanels)
                 {
                     var rowPanel = item as RibbonRowPanel;
                     foreach (var ribbonItem in rowPanel.Items)
@@ -116,9 +116,9 @@ public static class RibbonPanelExtensions
     /// <summary>
     /// Same search, discarding the containing row panel.
     /// </summary>
-    public static T GetAdWinRibbonItem<T>(this RibbonPanel panel, string name, bool lookRibonRowPanels = true)
+    public static T GetAdWinRibbonItem<T>(this RibbonPanel panel, string name, bool lookRibbonRowPanels = true)
     {
-        return panel.GetAdWinRibbonItem<T>(name, out _, lookRibonRowPanels);
+        return panel.GetAdWinRibbonItem<T>(name, out _, lookRibbonRowPanels);
     }
 
     /// <summary>

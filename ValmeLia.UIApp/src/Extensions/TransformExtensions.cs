@@ -6,7 +6,7 @@ namespace ValmeLia.UIApp.Extensions;
 
 public static class TransformExtensions
 {
-    public static void Visulize(this Transform transform, Document doc, double scale = 3)
+    public static void Visualize(this Transform transform, Document doc, double scale = 3)
     {
         // Prepare lines for each basis vector
         var lines = Enumerable.Range(0, 3)

@@ -8,7 +8,7 @@ namespace ValmeLia.UIApp.Models
     public class BOMFieldFormatting
     {
         public double GridColumnWidth { get; set; }
-        public double SheetCulumnWidth { get; set; }
+        public double SheetColumnWidth { get; set; }
         public ScheduleHeadingOrientation HeadingOrientation { get; set; }
         public ScheduleHorizontalAlignment HorizontalAlignment { get; set; }
         public bool IsHidden { get; set; }

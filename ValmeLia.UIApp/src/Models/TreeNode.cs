@@ -399,8 +399,8 @@ namespace ValmeLia.UIApp.Models
         /// </summary>
         public void HighlightNode(OverrideGraphicSettings overrideGraphicSettings = null)
         {
-            View doc = _doc.ActiveView;
-            if (doc == null)
+            View activeView = _doc.ActiveView;
+            if (activeView == null)
             {
                 return;
             }
@@ -414,15 +414,15 @@ namespace ValmeLia.UIApp.Models
             {
                 settings = overrideGraphicSettings;
             }
-            doc.SetElementOverrides(Element.Id, settings);
+            activeView.SetElementOverrides(Element.Id, settings);
         }
 
         public void ResetNodeOverrides()
         {
-            View doc = _doc.ActiveView;
+            View activeView = _doc.ActiveView;
             // Empty settings clear every override for the element in the active view.
             OverrideGraphicSettings settings = new OverrideGraphicSettings();
-            doc.SetElementOverrides(Element.Id, settings);
+            activeView.SetElementOverrides(Element.Id, settings);
         }
 
         /// <summary>
@@ -522,8 +522,8 @@ namespace ValmeLia.UIApp.Models
             {
                 // UnionMaxLength is in millimetres. With the default of 10, two opposite
                 // connectors 10 mm apart or closer make a union.
-                double unionMaxLenght = UnitExtensions.FromMillimeters(_configuration.UnionMaxLength);
-                if (Connectors[0].Origin.DistanceTo(Connectors[1].Origin) <= unionMaxLenght)
+                double unionMaxLength = UnitExtensions.FromMillimeters(_configuration.UnionMaxLength);
+                if (Connectors[0].Origin.DistanceTo(Connectors[1].Origin) <= unionMaxLength)
                 {
                     return true;
                 }

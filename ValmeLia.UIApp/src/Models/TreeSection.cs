@@ -36,12 +36,12 @@ namespace ValmeLia.UIApp.Models
 
         public override bool Equals(object obj)
         {
-            TreeSection f = obj as TreeSection;
-            if (f == null)
+            TreeSection other = obj as TreeSection;
+            if (other == null)
             {
                 return false;
             }
-            return f._id == _id;
+            return other._id == _id;
         }
         public override int GetHashCode()
         {

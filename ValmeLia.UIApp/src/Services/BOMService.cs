@@ -97,7 +97,7 @@ namespace ValmeLia.UIApp.Services
             if (bomDefinition.TitleStyle != null)
             {
                 // The title occupies row 0, column 0 of the header section.
-                SetTiTileOrHeaderStyle(bomDefinition.TitleStyle, 0, schedule.GetTableData().GetSectionData(SectionType.Header));
+                SetTitleOrHeaderStyle(bomDefinition.TitleStyle, 0, schedule.GetTableData().GetSectionData(SectionType.Header));
             }
         }
 
@@ -224,25 +224,25 @@ namespace ValmeLia.UIApp.Services
             foreach (var field in bomDefinition.Fields)
             {
                 var parameter = field.Parameter;
-                foreach (var scheduleableField in scheduleDefinition.GetSchedulableFields())
+                foreach (var schedulableField in scheduleDefinition.GetSchedulableFields())
                 {
                     if (parameter is BuiltInParameter p)
                     {
                         // Fields without a parameter id are skipped.
-                        if (IsFieldValid(scheduleableField) && scheduleableField.ParameterId == new ElementId(p))
+                        if (IsFieldValid(schedulableField) && schedulableField.ParameterId == new ElementId(p))
                         {
-                            AddField(scheduleDefinition, scheduleableField, field);
+                            AddField(scheduleDefinition, schedulableField, field);
                         }
                     }
                     else if (parameter is TEnumSharedParameters sp)
                     {
-                        var sharedParameterElement = GetSharedParameterElement(scheduleableField, doc);
+                        var sharedParameterElement = GetSharedParameterElement(schedulableField, doc);
                         if (sharedParameterElement != null)
                         {
                             var guid = _sharedParametersFactory.GetParameter(sp, "EN").Guid;
                             if (guid == sharedParameterElement.GuidValue)
                             {
-                                AddField(scheduleDefinition, scheduleableField, field);
+                                AddField(scheduleDefinition, schedulableField, field);
                             }
                         }
                     }
@@ -303,7 +303,7 @@ namespace ValmeLia.UIApp.Services
                 // Column headings are in row 0 of the body section, at the field's index.
                 var sectionData = tableData.GetSectionData(SectionType.Body);
 
-                SetTiTileOrHeaderStyle(style.HeaderStyle, fieldIndex, sectionData);
+                SetTitleOrHeaderStyle(style.HeaderStyle, fieldIndex, sectionData);
             }
         }
 
@@ -311,7 +311,7 @@ namespace ValmeLia.UIApp.Services
         /// Always styles row 0. Callers choose the section and column: header section column 0 for
         /// the title, body section for headings.
         /// </summary>
-        private void SetTiTileOrHeaderStyle(BOMCellStyle style, int fieldIndex, TableSectionData sectionData)
+        private void SetTitleOrHeaderStyle(BOMCellStyle style, int fieldIndex, TableSectionData sectionData)
         {
             style.CellStyle.SetCellStyleOverrideOptions(style.CellStyleOverrideOptions);
             sectionData.SetCellStyle(0, fieldIndex, style.CellStyle);
@@ -335,7 +335,7 @@ namespace ValmeLia.UIApp.Services
             scheduleField.HeadingOrientation = formatting.HeadingOrientation;
             scheduleField.HorizontalAlignment = formatting.HorizontalAlignment;
             scheduleField.IsHidden = formatting.IsHidden;
-            scheduleField.SheetColumnWidth = formatting.SheetCulumnWidth;
+            scheduleField.SheetColumnWidth = formatting.SheetColumnWidth;
         }
 
         private SharedParameterElement GetSharedParameterElement(SchedulableField field, Document doc)

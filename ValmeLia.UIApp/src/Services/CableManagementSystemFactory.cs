@@ -490,8 +490,8 @@ public class CableManagementSystemFactory(
   {
     if (!ValidationService.IsValidCategory(element)) return null;
     var doc = element.Document;
-    var systemsSameRange = collectorService.CollectBrarorenCableTrayTypes(doc).ToList();
-    if (!systemsSameRange.Any()) return null;
+    var brarorenSystems = collectorService.CollectBrarorenCableTrayTypes(doc).ToList();
+    if (!brarorenSystems.Any()) return null;
 
     if (element.Category.Id.AreEquals(BuiltInCategory.OST_CableTray))
     {
@@ -505,7 +505,7 @@ public class CableManagementSystemFactory(
     {
       var typeOwner = doc.GetElement(element.GetTypeId());
 
-      foreach (var systemExisting in systemsSameRange)
+      foreach (var systemExisting in brarorenSystems)
       {
         var dataCM = storeCM.Load(systemExisting);
         if (dataCM is null || !dataCM.Families.Keys.Contains(typeOwner.UniqueId)) continue;
@@ -637,7 +637,7 @@ public class CableManagementSystemFactory(
         // A symbol must be active before an instance of it can be created.
         if (!symbol.IsActive) symbol.Activate();
 
-        app.SupressAllWarningsStart();
+        app.SuppressAllWarningsStart();
         try
         {
           var instance = doc.Create.NewFamilyInstance(XYZ.Zero, symbol, doc.GetLevelClosestToZero(), StructuralType.NonStructural);
@@ -648,7 +648,7 @@ public class CableManagementSystemFactory(
         }
         finally
         {
-          app.SupressAllWarningsEnd();
+          app.SuppressAllWarningsEnd();
         }
       });
 

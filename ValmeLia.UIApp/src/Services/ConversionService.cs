@@ -240,16 +240,16 @@ namespace ValmeLia.UIApp.Services
                 .Commit((doc, transaction) =>
                 {
                     //Reconnect CableTray, connectors 0 and 1
-                    element.Disconnect(out var disconnectedConnector0, out var disconnectedConnectorC1, 0, 1);
+                    element.Disconnect(out var disconnectedConnector0, out var disconnectedConnector1, 0, 1);
 
                     if (disconnectedConnector0 != null)
                     {
                         newStraightFitting.TryReconnecting(disconnectedConnector0);
                     }
 
-                    if (disconnectedConnectorC1 != null)
+                    if (disconnectedConnector1 != null)
                     {
-                        newStraightFitting.TryReconnecting(disconnectedConnectorC1);
+                        newStraightFitting.TryReconnecting(disconnectedConnector1);
                     }
 
                     // The tray is deleted only after its neighbours have been reconnected to the
@@ -336,20 +336,20 @@ namespace ValmeLia.UIApp.Services
             return NegateTransformCableTray(transform);
         }
 
-        private Transform ConstructTrasformFromConvertedStraigth(Element straight)
+        private Transform ConstructTransformFromConvertedStraight(Element straight)
         {
             var transformStraight = straight.CollectConnectors(ConnectorType.End).GetConnector(1).CoordinateSystem;
 
             return NegateTransformStraight(transformStraight);
         }
 
-        private Transform NegateTransformStraight(Transform transformStarigth)
+        private Transform NegateTransformStraight(Transform transformStraight)
         {
-            return new Transform(transformStarigth)
+            return new Transform(transformStraight)
             {
-                BasisX = transformStarigth.BasisX.Negate(),
-                BasisY = transformStarigth.BasisY.Negate(),
-                BasisZ = transformStarigth.BasisZ
+                BasisX = transformStraight.BasisX.Negate(),
+                BasisY = transformStraight.BasisY.Negate(),
+                BasisZ = transformStraight.BasisZ
             };
         }
 
@@ -357,13 +357,13 @@ namespace ValmeLia.UIApp.Services
         /// The origin is kept and the axes map to (Z, −X, −Y). The result stays right-handed,
         /// because Z × (−X) = −Y.
         /// </summary>
-        private Transform NegateTransformCableTray(Transform transfromCableTray)
+        private Transform NegateTransformCableTray(Transform transformCableTray)
         {
-            return new Transform(transfromCableTray)
+            return new Transform(transformCableTray)
             {
-                BasisX = transfromCableTray.BasisZ,
-                BasisY = transfromCableTray.BasisX.Negate(),
-                BasisZ = transfromCableTray.BasisY.Negate()
+                BasisX = transformCableTray.BasisZ,
+                BasisY = transformCableTray.BasisX.Negate(),
+                BasisZ = transformCableTray.BasisY.Negate()
             };
         }
 

@@ -120,9 +120,9 @@ public partial class FlipService : IFlipService
     /// <summary>
     /// Same overlap test as above, but with faces from the first solid and edges from the second.
     /// </summary>
-    private bool IsSolidIntersectingSolid(Solid firstaSolid, Solid secondSolid)
+    private bool IsSolidIntersectingSolid(Solid firstSolid, Solid secondSolid)
     {
-        var firstElementFaces = firstaSolid.Faces;
+        var firstElementFaces = firstSolid.Faces;
         var secondElementEdges = secondSolid.Edges;
 
         foreach (var faceItem in firstElementFaces)

@@ -37,17 +37,17 @@ public class MessageFactory : IMessageFactory
         if (!report.RenamedFamilies.Any())
             return;
 
-        var missingReferencesFirstPart = "Some of the families existing in the project have to be renamed in order to avoid clashes:";
+        var renamedFamiliesFirstPart = "Some of the families existing in the project have to be renamed in order to avoid clashes:";
 
         // Each entry prints as key => value, and each one starts on a new line.
-        var missingReferences = string.Join(", ", report.RenamedFamilies
+        var renamedFamilies = string.Join(", ", report.RenamedFamilies
             .Select(x => $"\n{x.Key} => {x.Value}"));
 
-        var missingRefsFirstPart = $"{missingReferencesFirstPart}\n{missingReferences}";
+        var firstPart = $"{renamedFamiliesFirstPart}\n{renamedFamilies}";
 
-        var missingReferencesSecondPart = $"\n\nThe current plugin does not support manually copying runs between projects. To utilize all functionalities of the ValmeLia, please recreate your configuration in the current project.";
+        var secondPart = $"\n\nThe current plugin does not support manually copying runs between projects. To utilize all functionalities of the ValmeLia, please recreate your configuration in the current project.";
 
-        var messageString = $"{missingRefsFirstPart}{missingReferencesSecondPart}";
+        var messageString = $"{firstPart}{secondPart}";
 
         _msgService.SetTitle("ValmeLia - Load families warning");
 

@@ -82,8 +82,8 @@ public class OverwriteService : IOverwriteService
         (bool isConverted, _) = CheckIsConverted(element);
         // Reverting may replace the selected element, so the first element that is still valid
         // becomes the starting point. When Revert returns nothing, the original element is used.
-        List<Element> element1 = RevertRun(element);
-        element = element1.FirstOrDefault(e => e.IsValidObject);
+        List<Element> revertedElements = RevertRun(element);
+        element = revertedElements.FirstOrDefault(e => e.IsValidObject);
         if(element == null)
         {
             return;
@@ -359,7 +359,7 @@ public class OverwriteService : IOverwriteService
         // matching end call is guarded by the same condition, even when a later step throws.
         if(report.ShowTeeReferenceError || report.ShowEndCapReferenceError)
         {
-            document.Application.SupressAllWarningsStart();
+            document.Application.SuppressAllWarningsStart();
         }
 
         try
@@ -388,7 +388,7 @@ public class OverwriteService : IOverwriteService
         {
             if(report.ShowTeeReferenceError || report.ShowEndCapReferenceError)
             {
-                document.Application.SupressAllWarningsEnd();
+                document.Application.SuppressAllWarningsEnd();
             }
         }
 
@@ -404,17 +404,17 @@ public class OverwriteService : IOverwriteService
     {
         List<Element> newElbows = new();
 
-        foreach(ElbowWrapper tmp in elbows)
+        foreach(ElbowWrapper elbowWrapper in elbows)
         {
             // Only elbows that had exactly two connected neighbours are rebuilt. Null wrappers are
             // skipped by the same check.
-            if(tmp?.ConnectedConnectorsLocations.Count != 2)
+            if(elbowWrapper?.ConnectedConnectorsLocations.Count != 2)
             {
                 continue;
             }
 
-            Connector connector1 = GetOpenConnectorClosestToPoint(tmp.ConnectedConnectorsLocations[0], newStraights);
-            Connector connector2 = GetOpenConnectorClosestToPoint(tmp.ConnectedConnectorsLocations[1], newStraights);
+            Connector connector1 = GetOpenConnectorClosestToPoint(elbowWrapper.ConnectedConnectorsLocations[0], newStraights);
+            Connector connector2 = GetOpenConnectorClosestToPoint(elbowWrapper.ConnectedConnectorsLocations[1], newStraights);
             if(connector1 == null || connector2 == null)
             {
                 continue;
@@ -481,11 +481,11 @@ public class OverwriteService : IOverwriteService
         // A template end cap is placed at the origin on the level closest to zero. It is copied
         // with each old end cap's transform and deleted at the end, so an empty list still creates
         // and removes it.
-        FamilyInstance dummy1 = doc.Create.NewFamilyInstance(XYZ.Zero, symbol: symbol, doc.GetLevelClosestToZero(), StructuralType.NonStructural);
+        FamilyInstance templateEndCap = doc.Create.NewFamilyInstance(XYZ.Zero, symbol: symbol, doc.GetLevelClosestToZero(), StructuralType.NonStructural);
 
         foreach(EndCapWrapper endCap in endCaps)
         {
-            ElementId elementId = ElementTransformUtils.CopyElements(doc, new List<ElementId> {dummy1.Id}, doc, endCap.Transform, new CopyPasteOptions()).FirstOrDefault();
+            ElementId elementId = ElementTransformUtils.CopyElements(doc, new List<ElementId> {templateEndCap.Id}, doc, endCap.Transform, new CopyPasteOptions()).FirstOrDefault();
             if(elementId == null || elementId == ElementId.InvalidElementId)
             {
                 continue;
@@ -505,7 +505,7 @@ public class OverwriteService : IOverwriteService
             elements.Add(element);
         }
 
-        doc.Delete(dummy1.Id);
+        doc.Delete(templateEndCap.Id);
 
         return elements;
     }
@@ -574,17 +574,17 @@ public class OverwriteService : IOverwriteService
                 return;
             }
 
-            IEnumerable<TreeNode> tmpOtherNodes = otherNodes.Where(n => n.Element.IsValidObject);
-            if(!tmpOtherNodes.Any())
+            IEnumerable<TreeNode> validOtherNodes = otherNodes.Where(n => n.Element.IsValidObject);
+            if(!validOtherNodes.Any())
             {
                 return;
             }
 
             List<Connector> otherFreeConnectors = new();
-            foreach(TreeNode node in tmpOtherNodes)
+            foreach(TreeNode node in validOtherNodes)
             {
-                IEnumerable<Connector> connectors1 = node.Element.CollectConnectors(ConnectorType.End).GetUnconnectedConnectors();
-                otherFreeConnectors.AddRange(connectors1.ToList());
+                IEnumerable<Connector> nodeFreeConnectors = node.Element.CollectConnectors(ConnectorType.End).GetUnconnectedConnectors();
+                otherFreeConnectors.AddRange(nodeFreeConnectors.ToList());
             }
 
             if(!otherFreeConnectors.Any())
@@ -636,12 +636,12 @@ public class OverwriteService : IOverwriteService
             // Connector 0 is treated as the start and connector 1 as the end. Mapping the local
             // origin through each coordinate system gives the connector origin in model
             // coordinates.
-            Transform transform1 = connectors.GetConnector(id: 0).CoordinateSystem;
-            Transform transform2 = connectors.GetConnector(id: 1).CoordinateSystem;
-            wrapper.StartPoint = transform1.OfPoint(tmpPoint);
-            wrapper.EndPoint = transform2.OfPoint(tmpPoint2);
-            wrapper.StartTransform = transform1;
-            wrapper.EndTransform = transform2;
+            Transform startTransform = connectors.GetConnector(id: 0).CoordinateSystem;
+            Transform endTransform = connectors.GetConnector(id: 1).CoordinateSystem;
+            wrapper.StartPoint = startTransform.OfPoint(XYZ.Zero);
+            wrapper.EndPoint = endTransform.OfPoint(XYZ.Zero);
+            wrapper.StartTransform = startTransform;
+            wrapper.EndTransform = endTransform;
             node.Element.Disconnect(out Connector startConnected, out Connector endConnected, startConnectionId: 0, endConnectionId: 1);
             if(startConnected != null)
             {

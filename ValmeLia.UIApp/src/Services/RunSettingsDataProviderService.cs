@@ -92,13 +92,13 @@ namespace ValmeLia.UIApp.Services
                             // e.g. "Tray.rfa" reads "Tray.txt". Only straight families get types;
                             // the other families are kept without them.
                             var catalogPath = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path) + ".txt");
-                            var typesFromC = _typeCatalogueService.ReadRevitTypeCatalogueToObjects<TypeDefinition>(catalogPath).ToList();
+                            var typesFromCatalogue = _typeCatalogueService.ReadRevitTypeCatalogueToObjects<TypeDefinition>(catalogPath).ToList();
 
                             // TypeGetFamily finds a type's family by comparing this path with
                             // FamilyDefinition.Path.
-                            typesFromC.ForEach(t => t.StraightFamilyPath = family.Path);
+                            typesFromCatalogue.ForEach(t => t.StraightFamilyPath = family.Path);
 
-                            var filteredTypes = FilterUniqueTypes(typesFromC);
+                            var filteredTypes = FilterUniqueTypes(typesFromCatalogue);
 
                             family.TypeDefinitions = filteredTypes;
                         }

@@ -77,7 +77,7 @@ public class RunSettingsUIService : IRunSettingsUIService
 
         RunSettingsEnabled = true;
     }
-    public void InitialzeRunSettingsPanelUI()
+    public void InitializeRunSettingsPanelUI()
     {
         var panel = _uiApp.CreateRibbonPanel("ValmeLia", "Run configuration");
 
@@ -183,9 +183,9 @@ public class RunSettingsUIService : IRunSettingsUIService
         ImageUtils.GetRevitImagesFromEmbeddedResources("Save", _assembly, out var smallImageSourceSave, out var largeImageSourceSave);
 
 
-        var assemblyFullName = typeof(RunSettingCancelCommand).FullName;
+        var commandName = typeof(RunSettingCancelCommand).FullName;
 
-        var pushButtondataCancelRunSettings = new PushButtonData(name: "btnCancelRunSettings", text: "Cancel", assemblyName: _assembly.Location, className: assemblyFullName)
+        var pushButtonDataCancelRunSettings = new PushButtonData(name: "btnCancelRunSettings", text: "Cancel", assemblyName: _assembly.Location, className: commandName)
         {
             AvailabilityClassName = typeof(AvailableOnProject).FullName,
             Image = smallImageSourceCancel,
@@ -193,11 +193,11 @@ public class RunSettingsUIService : IRunSettingsUIService
             ToolTip = _localizationService.Get(LocalizationKey.CancelCommandToolTip)
         };
 
-        btnCancel = pushButtondataCancelRunSettings;
+        btnCancel = pushButtonDataCancelRunSettings;
 
-        assemblyFullName = typeof(RunSettingResetCommand).FullName;
+        commandName = typeof(RunSettingResetCommand).FullName;
 
-        var pushButtonDataResetRunSettings = new PushButtonData(name: "btnResetRunSettings", text: "Reset", assemblyName: _assembly.Location, className: assemblyFullName)
+        var pushButtonDataResetRunSettings = new PushButtonData(name: "btnResetRunSettings", text: "Reset", assemblyName: _assembly.Location, className: commandName)
         {
             AvailabilityClassName = typeof(AvailableOnProject).FullName,
             Image = smallImageSourceReset,
@@ -207,9 +207,9 @@ public class RunSettingsUIService : IRunSettingsUIService
 
         btnResetRunSettings = pushButtonDataResetRunSettings;
 
-        assemblyFullName = typeof(RunSettingSaveCommand).FullName;
+        commandName = typeof(RunSettingSaveCommand).FullName;
 
-        var pushButtonDataSaveRunSettings = new PushButtonData(name: "btnSaveRunSettings", text: "Save", assemblyName: _assembly.Location, className: assemblyFullName)
+        var pushButtonDataSaveRunSettings = new PushButtonData(name: "btnSaveRunSettings", text: "Save", assemblyName: _assembly.Location, className: commandName)
         {
             AvailabilityClassName = typeof(AvailableOnProject).FullName,
             Image = smallImageSourceSave,
@@ -222,7 +222,7 @@ public class RunSettingsUIService : IRunSettingsUIService
         panel.AddStackedItems(btnCancel, btnResetRunSettings, btnSave)
         .Select(p => p as PushButton).ToList();
     }
-    private void InitializeEditRunSplitPanel(RibbonPanel panel, out PushButtonData btn1, out PushButtonData btn2, out PushButtonData btn3)
+    private void InitializeEditRunSplitPanel(RibbonPanel panel, out PushButtonData btnEdit, out PushButtonData btnPickUp, out PushButtonData btnOverwrite)
     {
         ImageUtils.GetRevitImagesFromEmbeddedResources("Edit", _assembly, out var smallImageSourceEdit, out var largeImageSourceEdit);
 
@@ -241,7 +241,7 @@ public class RunSettingsUIService : IRunSettingsUIService
             ToolTip = _localizationService.Get(LocalizationKey.EditCommandToolTip)
         };
 
-        btn1 = btnEditRunSettingsSplitData;
+        btnEdit = btnEditRunSettingsSplitData;
 
         commandName = typeof(RunSettingPickCommand).FullName;
 
@@ -253,7 +253,7 @@ public class RunSettingsUIService : IRunSettingsUIService
             ToolTip = _localizationService.Get(LocalizationKey.PickUpCommandToolTip)
         };
 
-        btn2 = btnPickUpData;
+        btnPickUp = btnPickUpData;
 
         commandName = typeof(RunSettingOverwriteCommand).FullName;
 
@@ -266,9 +266,9 @@ public class RunSettingsUIService : IRunSettingsUIService
             LongDescription = _localizationService.Get(LocalizationKey.OverwriteCommandExtendedToolTip)
         };
 
-        btn3 = btnOverwriteData;
+        btnOverwrite = btnOverwriteData;
 
-        panel.AddStackedItems(btn1, btn2, btn3)
+        panel.AddStackedItems(btnEdit, btnPickUp, btnOverwrite)
         .Select(p => p as PushButton).ToList();
     }
     public void InitializeRegionPanelUI()
@@ -280,20 +280,20 @@ public class RunSettingsUIService : IRunSettingsUIService
 
         ImageUtils.GetRevitImagesFromEmbeddedResources("Braroren-Cable-Management-Logo", _assembly, out var smallImageSourceLogoBraroren, out var largeImageSourceLogoBraroren);
 
-        var source = new RibbonSubPanelSource();
-        var source2 = new RibbonSubPanelSource();
+        var logoRowSource = new RibbonSubPanelSource();
+        var saveRowSource = new RibbonSubPanelSource();
 
         var rowLogo = new RibbonRowPanel()
         {
             Id = "rowLogo",
-            Source = source,
+            Source = logoRowSource,
             ShowText = false,
         };
 
         var saveRow = new RibbonRowPanel()
         {
             Height = 16,
-            Source = source2
+            Source = saveRowSource
         };
 
         var labelBrarorenLogo = new RibbonLabel()
@@ -461,7 +461,7 @@ public class RunSettingsUIService : IRunSettingsUIService
         // leave the rows unchanged.
         RunSettingsEnabled = !RunSettingsEnabled;
     }
-    public void LoadUnloadRunEdittingButtons()
+    public void LoadUnloadRunEditingButtons()
     {
         // The two button sets are assumed to be always opposite, and PolishUI hides the editing
         // set at start. The Edit button's visibility alone decides which set is shown.

@@ -12,19 +12,19 @@ namespace ValmeLia.UIApp.Services
     {
         /// <summary>
         /// Revit has no BreakCurve for cable trays, so the tray is cut here: it keeps the part from
-        /// its start to breakPoint, and a copy takes the rest up to the old end, with a gap of x
+        /// its start to breakPoint, and a copy takes the rest up to the old end, with a gap of gapMillimeters
         /// millimetres around breakPoint left for a union. A neighbour joined at the old end
         /// (connector 1), such as the union of an earlier cut further along, is handed over to the
         /// copy. The two parts are not joined. Returns the copy's id.
         /// </summary>
-        private ElementId BreakCableTray(Document doc, ElementId trayId, XYZ breakPoint, int x)
+        private ElementId BreakCableTray(Document doc, ElementId trayId, XYZ breakPoint, int gapMillimeters)
         {
             var cableTray = doc.GetElement(trayId);
             var curve = ((LocationCurve)cableTray.Location).Curve;
             var pt0 = curve.GetEndPoint(0);
             var pt1 = curve.GetEndPoint(1);
             var vec = pt1.Subtract(pt0).Normalize();
-            var halfGap = vec.Multiply(UnitExtensions.FromMillimeters(x) / 2);
+            var halfGap = vec.Multiply(UnitExtensions.FromMillimeters(gapMillimeters) / 2);
 
             var endPartner = cableTray.CollectConnectors().GetConnector(1)?.GetConnectedConnector();
             if (endPartner != null && endPartner.Owner.Id == trayId)

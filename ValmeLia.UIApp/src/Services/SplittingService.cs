@@ -608,8 +608,8 @@ namespace ValmeLia.UIApp.Services
             // SyncCableTrayLocation first reverses trays that run against the flow.
             var vec = curve.GetEndPoint(1).Subtract(pt0).Normalize();
             // The split length is given in millimetres and converted to internal units here.
-            var mmIn6 = splitLen.FromMillimeters();
-            var ptBreak = pt0.Add(vec.Multiply(mmIn6));
+            var internalSplitLength = splitLen.FromMillimeters();
+            var ptBreak = pt0.Add(vec.Multiply(internalSplitLength));
             var trayId = BreakCableTray(cableTray.Document, cableTray.Id, ptBreak, 0);
             var newCableTray = cableTray.Document.GetElement(trayId);
 

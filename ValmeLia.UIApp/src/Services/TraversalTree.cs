@@ -123,10 +123,10 @@ public partial class TraversalTree : ITraversalTree
         if (node.Type == TreeNodeType.UnconvertedStraight)
         {
             var locationCurve = node.Element.Location as LocationCurve;
-            var c = locationCurve.Curve;
+            var curve = locationCurve.Curve;
 
-            p1 = c.GetEndPoint(0);
-            p2 = c.GetEndPoint(1);
+            p1 = curve.GetEndPoint(0);
+            p2 = curve.GetEndPoint(1);
         }
         else if (node.Type == TreeNodeType.Straight)
         {
@@ -294,13 +294,13 @@ public partial class TraversalTree : ITraversalTree
                             closedEnds.Add(endNode);
                         }
 
-                        var containers = endNode.ChildNodes.ToList();
+                        var neighbours = endNode.ChildNodes.ToList();
                         if (endNode.Parent != null)
                         {
-                            containers.Add(endNode.Parent);
+                            neighbours.Add(endNode.Parent);
                         }
 
-                        foreach (var child in containers)
+                        foreach (var child in neighbours)
                         {
                             if (child.IsEnd || _config.SectionEndNodes.Contains(child.Type))
                             {

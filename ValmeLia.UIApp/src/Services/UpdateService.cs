@@ -89,7 +89,7 @@ namespace ValmeLia.UIApp.Services
         }
         private bool ReadXmlServerFileForPossibleUpdate(out UpdateFileSerializable updateFile)
         {
-            var readSucess = false;
+            var readSuccess = false;
             updateFile = null;
             try
             {
@@ -97,7 +97,7 @@ namespace ValmeLia.UIApp.Services
                 {
                     if (!Uri.TryCreate("https://updates.example/cm/UpdateValmeLia.xml", UriKind.RelativeOrAbsolute,
                             out var uri))
-                        return readSucess;
+                        return readSuccess;
                     if (!Directory.Exists(AppConfig.TempDirPath))
                         Directory.CreateDirectory(AppConfig.TempDirPath);
                     client.DownloadFile(uri, UpdateFile);
@@ -135,7 +135,7 @@ namespace ValmeLia.UIApp.Services
                         }
 
                         if (updateFile != null)
-                            readSucess = true;
+                            readSuccess = true;
                     }
                 }
             }
@@ -143,7 +143,7 @@ namespace ValmeLia.UIApp.Services
             {
             }
 
-            return readSucess;
+            return readSuccess;
         }
         private string GetMessageFromXmlNodeByLanguage(XmlNodeList messagesNode)
         {
@@ -163,8 +163,8 @@ namespace ValmeLia.UIApp.Services
         }
         private void ShowUpdateDialog(UpdateFileSerializable updateFile)
         {
-            var verionPending = _userService.GetPreference<string>(UserSetting.UpdateVersionPending);
-            if (!string.IsNullOrEmpty(verionPending) && CompareVersions(verionPending, "1.0.0"))
+            var versionPending = _userService.GetPreference<string>(UserSetting.UpdateVersionPending);
+            if (!string.IsNullOrEmpty(versionPending) && CompareVersions(versionPending, "1.0.0"))
             {
                 var updateDelayed = _userService.GetPreference<DateTime>(UserSetting.UpdateDelayed);
                 if (DateTime.Now < updateDelayed)
@@ -222,15 +222,15 @@ namespace ValmeLia.UIApp.Services
                 if (versionCurrentSplitted.Count() <= index)
                     continue;
 
-                var isInfoNewerITemNumber = double.TryParse(itemIncoming, NumberStyles.Any,
+                var isInfoNewerItemNumber = double.TryParse(itemIncoming, NumberStyles.Any,
                     CultureInfo.InvariantCulture, out var newerVersionItemNumber);
                 var isCurrentItemNumber = double.TryParse(versionCurrentSplitted[index], NumberStyles.Any,
                     CultureInfo.InvariantCulture, out var currentVersionItemNumber);
-                if (isInfoNewerITemNumber && isCurrentItemNumber &&
+                if (isInfoNewerItemNumber && isCurrentItemNumber &&
                     newerVersionItemNumber > currentVersionItemNumber &&
                     !possibleDowngrade)
                     return true;
-                if (isInfoNewerITemNumber && isCurrentItemNumber &&
+                if (isInfoNewerItemNumber && isCurrentItemNumber &&
                     newerVersionItemNumber < currentVersionItemNumber) possibleDowngrade = true;
 
                 index++;

@@ -16,7 +16,7 @@ public class AboutCommand : RevitAppCommand<App>
                                    ElementSet elements)
     {
         var uiDoc = commandData.Application.ActiveUIDocument;
-        var doc = uiDoc.Application;
+        var uiApp = uiDoc.Application;
 
         var view = container.Resolve<AboutView>();
         // ShowDialog blocks, so the command finishes only after the About window is closed.

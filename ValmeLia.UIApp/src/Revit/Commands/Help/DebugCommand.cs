@@ -315,10 +315,10 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
             // Both elements need a clearance solid for there to be anything to compare.
             if (firstElementClearanceArea == null || secondElementClearanceArea == null) return false;
             var firstElementEdges = firstElementClearanceArea.Edges;
-            List<XYZ> firstElementUniquePoints = GetSolidUniquPoints(firstElementEdges);
+            List<XYZ> firstElementUniquePoints = GetSolidUniquePoints(firstElementEdges);
 
             var secondElementEdges = secondElementClearanceArea.Edges;
-            List<XYZ> secondElementUniquePoints = GetSolidUniquPoints(secondElementEdges);
+            List<XYZ> secondElementUniquePoints = GetSolidUniquePoints(secondElementEdges);
 
             // A point counts as shared when it lies within 1 mm of some point of the other solid;
             // the first such point is drawn.
@@ -342,7 +342,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
         /// has 12 edges, giving 24 endpoints but 8 unique corners. Contains scans the list, so cost
         /// grows with the square of the point count.
         /// </summary>
-        private List<XYZ> GetSolidUniquPoints(EdgeArray edges)
+        private List<XYZ> GetSolidUniquePoints(EdgeArray edges)
         {
             List<XYZ> uniquePoints = new List<XYZ>();
             foreach (Edge edge in edges)
@@ -439,7 +439,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
         }
 
 
-        private void VisualizeStarTransform(Element selectedElement)
+        private void VisualizeStartTransform(Element selectedElement)
         {
             TransactionManager
             .Modify(_doc)
@@ -461,7 +461,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
                     start = connectors.GetConnector(1).CoordinateSystem;
                     Transform end = connectors.GetConnector(2).CoordinateSystem;
                 }
-                start.Visulize(doc, 3);
+                start.Visualize(doc, 3);
 
 
             });
@@ -505,16 +505,16 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
                             // These compare the Z axes of the two ends. Opposite axes give a dot
                             // product of -1 and 180 degrees; perpendicular axes give 0 and 90
                             // degrees.
-                            VectorRelation z = node.Connectors[0].CoordinateSystem.BasisZ.RelationToVector(node.Connectors[1].CoordinateSystem.BasisZ);
-                            uniqTreeInfo += $"\nRelation: {z}";
+                            VectorRelation zAxisRelation = node.Connectors[0].CoordinateSystem.BasisZ.RelationToVector(node.Connectors[1].CoordinateSystem.BasisZ);
+                            uniqTreeInfo += $"\nRelation: {zAxisRelation}";
 
                             double dotProduct = node.Connectors[0].CoordinateSystem.BasisZ.DotProduct(node.Connectors[1].CoordinateSystem.BasisZ);
                             uniqTreeInfo += $"\nDotProduct: {dotProduct}";
                             if (node.Type == TreeNodeType.UnconvertedStraight)
                             {
-                                var orientaion = node.Element.GetStraightOrientation();
+                                var orientation = node.Element.GetStraightOrientation();
 
-                                uniqTreeInfo += $"\n Orientation: {orientaion}";
+                                uniqTreeInfo += $"\n Orientation: {orientation}";
                             }
                             double angleInRadians = node.Connectors[0].CoordinateSystem.BasisZ.AngleTo(node.Connectors[1].CoordinateSystem.BasisZ); //in radians
                             uniqTreeInfo += $"\nAngle: {angleInRadians.ToDegrees()}";
@@ -541,11 +541,11 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
         /// </summary>
         private static string AppendConnectorCoords(TreeNode node, ref string comment)
         {
-            ConnectorSet newConnectors = node.Element.CollectConnectors(ConnectorType.End);
-            if (newConnectors.Size > 0)
+            ConnectorSet endConnectors = node.Element.CollectConnectors(ConnectorType.End);
+            if (endConnectors.Size > 0)
             {
                 comment += "\nCONNECTORS:";
-                foreach (Connector c in newConnectors)
+                foreach (Connector c in endConnectors)
                 {
                     XYZ b1 = c.CoordinateSystem.BasisX;
                     XYZ b2 = c.CoordinateSystem.BasisY;

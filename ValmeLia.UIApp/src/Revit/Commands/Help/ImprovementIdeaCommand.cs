@@ -15,12 +15,12 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
                     ref string message,
                     ElementSet elements)
         {
-            MailingService mailSevice = container.Resolve<MailingService>();
+            MailingService mailService = container.Resolve<MailingService>();
             // Ideas and bug reports go to the same recipient, so this subject line is what tells
             // an improvement idea apart.
-            mailSevice.Subject = "ValmeLia - Improvement Idea";
-            mailSevice.Recipients.Add("tools.feedback@support.example");
-            mailSevice.Post();
+            mailService.Subject = "ValmeLia - Improvement Idea";
+            mailService.Recipients.Add("tools.feedback@support.example");
+            mailService.Post();
 
 
             return Result.Succeeded;

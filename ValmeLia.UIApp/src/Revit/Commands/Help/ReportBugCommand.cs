@@ -15,12 +15,12 @@ namespace ValmeLia.UIApp.Revit.Commands.Help
                     ref string message,
                     ElementSet elements)
         {
-            IMailingService mailSevice = container.Resolve<IMailingService>();
+            IMailingService mailService = container.Resolve<IMailingService>();
             // Bug reports share the recipient used for improvement ideas, so only this subject
             // marks the mail as a bug report.
-            mailSevice.Subject = "ValmeLia - Report Bug";
-            mailSevice.Recipients.Add("tools.feedback@support.example");
-            mailSevice.Post();
+            mailService.Subject = "ValmeLia - Report Bug";
+            mailService.Recipients.Add("tools.feedback@support.example");
+            mailService.Post();
             return Result.Succeeded;
         }
 

@@ -23,7 +23,7 @@ namespace ValmeLia.UIApp.Revit.Commands.RunSettings
             #endregion
 
             uiService.ToggleComboBoxesEnabled();
-            uiService.LoadUnloadRunEdittingButtons();
+            uiService.LoadUnloadRunEditingButtons();
             var definition = uiService.InitialConfiguration;
             runSettingFactory.ResetRunSettings(definition);
 

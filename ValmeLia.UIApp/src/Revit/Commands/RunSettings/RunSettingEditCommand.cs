@@ -18,7 +18,7 @@ namespace ValmeLia.UIApp.Revit.Commands.RunSettings
             // These toggles flip the same state that RunSettingSaveCommand flips back, so each
             // edit needs a matching save.
             runSettingsUIService.ToggleComboBoxesEnabled();
-            runSettingsUIService.LoadUnloadRunEdittingButtons();
+            runSettingsUIService.LoadUnloadRunEditingButtons();
             // Snapshot taken before any edit, so RunSettingResetCommand can restore it.
             runSettingsUIService.InitialConfiguration = runSettingsFactory.GetCurrentConfiguration();
 

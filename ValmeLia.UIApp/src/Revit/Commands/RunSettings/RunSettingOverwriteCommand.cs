@@ -66,7 +66,7 @@ namespace ValmeLia.UIApp.Revit.Commands.RunSettings
                 }
                 if (currentDefinition == null) return Result.Failed;
                 var report = new FamiliesLoadReport();
-                bool loadSucess = false;
+                bool loadSuccess = false;
                 TransactionManager
                     .Modify(_doc, settings => settings.GroupTransaction.SetName("ValmeLia - Overwrite Run"))
                     .Assimilate(
@@ -74,14 +74,14 @@ namespace ValmeLia.UIApp.Revit.Commands.RunSettings
                         {                          
                             CableTrayType currentCableTrayType = null;
                             TransactionManager.Modify(doc).Commit(
-                                (b, transaction) =>
+                                (_, _) =>
                                 {
                                     try
                                     {
                                          currentCableTrayType =
                                              _cableMngFactory.CreateSystem(_doc, currentDefinition, out report);
                                          if (currentCableTrayType != null)
-                                             loadSucess = true;
+                                             loadSuccess = true;
                                     }
                                     catch(Exception e)
                                     {
@@ -94,7 +94,7 @@ namespace ValmeLia.UIApp.Revit.Commands.RunSettings
                                 _overwriteService.Overwrite(selectedElement, currentDefinition, currentCableTrayType);
                         });
                            
-                if (!loadSucess)
+                if (!loadSuccess)
                     return Result.Failed;
                 if(report.RenamedFamilies.Any())
                     _msgFactory.LoadFamiliesWarning(report);

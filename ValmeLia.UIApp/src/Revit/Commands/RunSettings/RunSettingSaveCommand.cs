@@ -19,7 +19,7 @@ namespace ValmeLia.UIApp.Revit.Commands.RunSettings
             // These two toggles undo the state that RunSettingEditCommand switched on. The edit
             // and save commands must stay paired, or the panel is left in the wrong state.
             runSettingsUIService.ToggleComboBoxesEnabled();
-            runSettingsUIService.LoadUnloadRunEdittingButtons();
+            runSettingsUIService.LoadUnloadRunEditingButtons();
             // The current configuration is passed here, not the initial one. That is the only
             // difference from RunSettingResetCommand.
             var config = runSettingsFactory.GetCurrentConfiguration();

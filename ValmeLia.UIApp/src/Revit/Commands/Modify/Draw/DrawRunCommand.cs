@@ -168,7 +168,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Modify.Draw
                         {
                             // Warning suppression is turned on only when the command is posted. It
                             // is turned off in the idling callback.
-                            _app.Application.SupressAllWarningsStart();
+                            _app.Application.SuppressAllWarningsStart();
                             _app.PostCommand(commandId);
                         }
                     }
@@ -184,7 +184,7 @@ namespace ValmeLia.UIApp.Revit.Commands.Modify.Draw
                 TransactionManager.Modify(_doc,
                     settings => settings.Transaction.SetName("ValmeLia - Draw Run Cleanup"))
                     .Commit((_, _) => _doc.Delete(_tempCableTray.Id));
-                _app.Application.SupressAllWarningsEnd();
+                _app.Application.SuppressAllWarningsEnd();
                 // The report is filled by CreateSystem's out parameter. Renamed families are
                 // reported only after the temporary tray is gone.
                 if (report.RenamedFamilies.Any())
