@@ -542,7 +542,6 @@ namespace ValmeLia.UIApp
                         // DecompressStreamAndLoad handles a null stream itself.
                         if (resource.Contains("compressed"))
                         {
-                            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
                             DecompressStreamAndLoad(stream);
                             continue;
                         }

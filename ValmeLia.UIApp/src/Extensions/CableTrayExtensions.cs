@@ -55,8 +55,6 @@ public static class CableTrayExtensions
         // from the tray axis.
         var angleToXVector = originalXVector.AngleTo(referenceVectorX);
 
-        var angleInDegree = angleToXVector.ToDegrees();
-
         var needRotation = !angleToXVector.IsAlmostEqual(0);
 
         // Rotate cable tray only if not parallel

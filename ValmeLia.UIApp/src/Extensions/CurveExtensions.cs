@@ -57,8 +57,6 @@ public static class CurveExtensions
         if(curve == null) throw new ArgumentNullException(nameof(curve));
         if (point == null) throw new ArgumentNullException(nameof(point));
 
-        if (curve == null) throw new ArgumentException(nameof(curve));
-
         // Curve.Distance is the shortest distance to the curve, so a point counts as on the curve
         // within the IsAlmostEqual tolerance.
         return curve.Distance(point).IsAlmostEqual(0);

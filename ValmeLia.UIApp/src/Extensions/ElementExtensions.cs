@@ -462,7 +462,7 @@ public static class ElementExtensions
             throw new ArgumentNullException(nameof(definition));
         }
 
-        CableTrayUpdateDimensions(cableTray, (double)definition.Height, (double)definition.Width);
+        CableTrayUpdateDimensions(cableTray, definition.Height, definition.Width);
     }
 
     public static void CableTrayUpdateDimensions(

@@ -660,8 +660,7 @@ public class CableManagementSystemFactory(
     // A fixed culture keeps the casing independent of the user's locale. For example, "NOT_VALID"
     // becomes "Not Valid".
     var culture = new CultureInfo("en-GB", false);
-    var displayText = culture.TextInfo.ToTitleCase(status.GetDescription().Replace('_', ' ').ToLower());
-    return displayText;
+    return culture.TextInfo.ToTitleCase(status.GetDescription().Replace('_', ' ').ToLower());
   }
 
   /// <summary>
@@ -769,8 +768,7 @@ public class CableManagementSystemFactory(
       }
       case StorageType.ElementId:
       {
-        var elementId = ElementId.InvalidElementId;
-        parameter.Set(elementId);
+        parameter.Set(ElementId.InvalidElementId);
         break;
       }
       case StorageType.Integer:

@@ -321,8 +321,7 @@ namespace ValmeLia.UIApp.Services
             {
                 return default;
             }
-            var newFittingTemp = doc.GetElement(elementId) as FamilyInstance;
-            return newFittingTemp;
+            return doc.GetElement(elementId) as FamilyInstance;
         }
 
         /// <summary>

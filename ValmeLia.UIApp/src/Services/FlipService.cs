@@ -247,10 +247,8 @@ public partial class FlipService : IFlipService
     {
         Solid solid = null;
 
-        foreach (var item in solids)
+        foreach (var bestGuessSolid in solids)
         {
-            var bestGuessSolid = item;
-
             if (bestGuessSolid.Visibility != Visibility.Visible)
                 continue;
 

@@ -630,9 +630,6 @@ public class OverwriteService : IOverwriteService
             var wrapper = new StraightWrapper();
             ConnectorSet connectors = node.Element.CollectConnectors(ConnectorType.End);
 
-            XYZ tmpPoint = XYZ.Zero;
-            XYZ tmpPoint2 = XYZ.Zero;
-
             // Connector 0 is treated as the start and connector 1 as the end. Mapping the local
             // origin through each coordinate system gives the connector origin in model
             // coordinates.

@@ -159,7 +159,7 @@ namespace ValmeLia.UIApp.Services
         {
             // Color is not part of the key, so of several types that differ only in Color, just
             // one is kept.
-            var filteredTypes = types.DistinctBy(t => new
+            return types.DistinctBy(t => new
             {
                 t.Range,
                 t.Material,
@@ -169,8 +169,6 @@ namespace ValmeLia.UIApp.Services
                 t.Width,
                 t.CoverSize
             }).ToList();
-
-            return filteredTypes;
         }
 
         public void UpdateFilteredTypes(List<TypeDefinition> filteredTypes)

@@ -346,8 +346,6 @@ namespace ValmeLia.UIApp.Services
             var firstStraight = section.Straights.First();
             var lastStraight = section.Straights.Last();
 
-            var _ = firstStraight.Element.Document;
-
             var firstCableTrayStart = GetNewCableTrayStartEnd(firstStraight);
             var lastCableTrayEnd = GetNewCableTrayStartEnd(lastStraight);
 
@@ -684,7 +682,6 @@ namespace ValmeLia.UIApp.Services
                     continue;
                 }
 
-                var _ = curTray.Location;
                 var trayId = BreakCableTray(doc, curTray.Id, point, 0);
                 var newCableTray = cableTray.Document.GetElement(trayId);
 

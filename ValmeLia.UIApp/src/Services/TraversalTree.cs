@@ -149,9 +149,7 @@ public partial class TraversalTree : ITraversalTree
             return null; // Not a rectangular flow Element, return null
         }
 
-        var flow = new NodeFlow(startPoint, endPoint);
-
-        return flow;
+        return new NodeFlow(startPoint, endPoint);
     }
 
 
@@ -195,13 +193,13 @@ public partial class TraversalTree : ITraversalTree
             throw new ArgumentNullException(nameof(action));
         }
 
-        if (!Guid.TryParse(actionId.ToString(), out var parsedId))
+        if (!Guid.TryParse(actionId.ToString(), out _))
         {
             throw new ArgumentException("Action Guid have to be valid.");
         }
 
         // all children until target
-        var nodes = node.CollectDescendants(options, action, actionId, branchIdToExecuteAction, calculateFlow,
+        node.CollectDescendants(options, action, actionId, branchIdToExecuteAction, calculateFlow,
             flowReferencePoint);
     }
 
@@ -716,11 +714,9 @@ public partial class TraversalTree : ITraversalTree
 
         // IsRoot lets a section walk continue past the root and lets FindSectionStart treat it as
         // a section start.
-        var rootNode = new TreeNode(root, _config)
+        return new TreeNode(root, _config)
         {
             IsRoot = true, Parent = null
         };
-
-        return rootNode;
     }
 }

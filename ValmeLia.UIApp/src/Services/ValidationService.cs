@@ -115,10 +115,8 @@ public class ValidationService : IValidationService
             || !brarorenProjectExtensions.ValidSystems.Any())
             return false;
 
-        var isValmeLia = brarorenProjectExtensions.ValidSystems
+        return brarorenProjectExtensions.ValidSystems
             .Contains(type.UniqueId);
-
-        return isValmeLia;
     }
 
     public static bool IsValidCategory(Element element)
