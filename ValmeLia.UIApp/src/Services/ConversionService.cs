@@ -3,6 +3,7 @@ using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.DB.Structure;
 using ValmeLia.Core.Models.Enums;
+using ValmeLia.Core.Services;
 using ValmeLia.UIApp.Abstractions;
 using ValmeLia.UIApp.Extensions;
 using ValmeLia.UIApp.Models;
@@ -391,7 +392,7 @@ namespace ValmeLia.UIApp.Services
             // inclusive. For example, 99.6 mm rounds to 100 and passes.
             var length = Math.Round(lengthParam.AsDouble().ToMillimeters());
 
-            if (length > 2000 || length < 100)
+            if (length > AppConfig.MaxStraightLength || length < AppConfig.MinStraightLength)
             {
                 return (false, length);
             }

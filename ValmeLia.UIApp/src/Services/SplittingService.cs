@@ -10,6 +10,7 @@ using ValmeLia.UIApp.Extensions;
 using ValmeLia.UIApp.Models;
 using ValmeLia.UIApp.Models.Configurations;
 using ValmeLia.UIApp.Models.Enums;
+using ValmeLia.Core.Services;
 
 using Nice3point.Revit.Toolkit.Utils;
 using Nice3point.Revit.Extensions;
@@ -18,8 +19,8 @@ namespace ValmeLia.UIApp.Services
 {
     public partial class SplittingService : ISplittingService
     {
-        private readonly int _minLength = 100;
-        private readonly int _maxLength = 2000;
+        private readonly int _minLength = AppConfig.MinStraightLength;
+        private readonly int _maxLength = AppConfig.MaxStraightLength;
         private readonly double _unionSize;
         private readonly ITraversalTree _traversalTree;
         private readonly ICableManagementSystemFactory _cmFactory;
