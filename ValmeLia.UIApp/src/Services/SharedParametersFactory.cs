@@ -177,7 +177,7 @@ namespace ValmeLia.UIApp.Services
         {
             // Rows are split on '\n' only. Only rows starting with "group" or "param", in any
             // case, are used, and all other rows are ignored.
-            string[] rows = assembly.ReadEmbeddedResourceJson(configuration.Path).Split('\n');
+            string[] rows = assembly.ReadEmbeddedResourceText(configuration.Path).Split('\n');
 
             foreach (string row in rows)
             {

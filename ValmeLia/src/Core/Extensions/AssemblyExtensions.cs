@@ -27,9 +27,9 @@ namespace ValmeLia.Core.Extensions
 
             return resourceName is not null ? assembly.GetManifestResourceStream(resourceName) : Stream.Null;
         }
-        public static string ReadEmbeddedResourceJson(this Assembly assembly, string resourcePath)
+        public static string ReadEmbeddedResourceText(this Assembly assembly, string resourcePath)
         {
-            string json = string.Empty;
+            string text = string.Empty;
 
             try
             {
@@ -39,7 +39,7 @@ namespace ValmeLia.Core.Extensions
                 if (stream == Stream.Null) throw new ArgumentNullException("Resource with given path not found.");
 
                 using StreamReader reader = new StreamReader(stream);
-                json = reader.ReadToEnd();
+                text = reader.ReadToEnd();
             }
             catch (Exception ex)
             {
@@ -49,7 +49,7 @@ namespace ValmeLia.Core.Extensions
                 throw new ArgumentException("Error reading embedded resource: " + ex.Message);
             }
 
-            return json;
+            return text;
         }
         public static string GetAssemblyDirectory(this Assembly assembly)
         {
