@@ -1,4 +1,3 @@
-using System;
 using ValmeLia.Core.Models.Enums;
 using ValmeLia.Core.Services;
 using Xunit;

@@ -12,7 +12,7 @@ namespace Autodesk.Revit.DB
         private readonly Dictionary<BuiltInCategory, Category> _categories = new Dictionary<BuiltInCategory, Category>();
         private readonly string _episode = Guid.NewGuid().ToString();
         private int _nextId = 100000;
-        private bool _loading;
+        private bool _unrecorded;
         internal Electrical.CableTraySizes TraySizes;
 
         // One undo list per open scope: TransactionGroup, Transaction, SubTransaction (innermost last).
@@ -66,16 +66,16 @@ namespace Autodesk.Revit.DB
         // Runs setup code (template, loading) without needing a transaction.
         internal void Unrecorded(Action action)
         {
-            var was = _loading;
-            _loading = true;
+            var was = _unrecorded;
+            _unrecorded = true;
             try { action(); }
-            finally { _loading = was; }
+            finally { _unrecorded = was; }
         }
 
         // Called before every model change: checks that a transaction is open and records how to undo the change.
         internal void Modify(Element element, Action undo)
         {
-            if (_loading)
+            if (_unrecorded)
                 return;
             if (!IsModifiable)
                 throw new Exceptions.InvalidOperationException("Attempt to modify the model outside of transaction.");
@@ -92,7 +92,7 @@ namespace Autodesk.Revit.DB
             _elements.Add(element);
             _byId[element.Id.IntegerValue] = element;
             _byUniqueId[element.UniqueId] = element;
-            if (!_loading)
+            if (!_unrecorded)
                 _added.Add(element.Id);
             return element;
         }
