@@ -25,10 +25,5 @@ namespace Nice3point.Revit.Toolkit.External.Handlers
             _action = null;
             action?.Invoke(app);
         }
-
-        public string GetName()
-        {
-            return nameof(IdlingEventHandler);
-        }
     }
 }

@@ -24,12 +24,10 @@ namespace Autodesk.Revit.DB
         {
             Id = new ElementId(category);
             Name = name;
-            BuiltInCategory = category;
         }
 
         public ElementId Id { get; }
         public string Name { get; }
-        internal BuiltInCategory BuiltInCategory { get; }
         public static Category GetCategory(Document document, BuiltInCategory categoryId) => document.GetCategory(categoryId);
     }
 
@@ -104,15 +102,6 @@ namespace Autodesk.Revit.DB
             _entities.TryGetValue(guid, out var old);
             Document.Modify(this, () => PutEntity(guid, old));
             _entities[guid] = new Entity(entity);
-        }
-
-        public bool DeleteEntity(Schema schema)
-        {
-            if (!_entities.TryGetValue(schema.GUID, out var old))
-                return false;
-            Document.Modify(this, () => PutEntity(schema.GUID, old));
-            _entities.Remove(schema.GUID);
-            return true;
         }
 
         private void PutEntity(Guid guid, Entity entity)
@@ -248,17 +237,12 @@ namespace Autodesk.Revit.DB
     public class ElementSet : System.Collections.IEnumerable
     {
         private readonly List<Element> _items = new List<Element>();
-        public int Size => _items.Count;
-        public void Insert(Element element) => _items.Add(element);
         public System.Collections.IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
     public class CategorySet : System.Collections.IEnumerable
     {
         private readonly List<Category> _items = new List<Category>();
-        public int Size => _items.Count;
-        public void Insert(Category category) => _items.Add(category);
-        public bool Contains(Category category) => _items.Any(c => c.Id == category.Id);
         public System.Collections.IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 }

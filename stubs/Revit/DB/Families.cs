@@ -170,8 +170,6 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public bool LoadFamilySymbol(string filename, string symbolName, out FamilySymbol symbol) => LoadFamilySymbol(filename, symbolName, null, out symbol);
-
         private Family FindFamily(string name) => Elements.OfType<Family>().FirstOrDefault(f => f.Name == name);
 
         private Family AddFamily(FamilyFile file)

@@ -5,7 +5,6 @@ namespace Autodesk.Revit.DB
 {
     public class XYZ
     {
-        public XYZ() { }
         public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
         public double X { get; }
         public double Y { get; }
@@ -87,7 +86,6 @@ namespace Autodesk.Revit.DB
         public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
         internal XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
         internal Transform Multiply(Transform right) => new Transform(OfPoint(right.Origin), OfVector(right.BasisX), OfVector(right.BasisY), OfVector(right.BasisZ));
-        internal Transform OfFrame(Transform frame) => Multiply(frame);
 
         public Transform Inverse
         {

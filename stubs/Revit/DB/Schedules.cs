@@ -152,7 +152,6 @@ namespace Autodesk.Revit.DB
         public TableCellStyle Style { get; private set; }
         public SchedulableField GetSchedulableField() => _schedulableField;
         public void SetStyle(TableCellStyle style) => Style = style;
-        public TableCellStyle GetStyle() => Style;
     }
 
     public class ScheduleFilter
@@ -172,9 +171,6 @@ namespace Autodesk.Revit.DB
         public ScheduleFilterType FilterType { get; }
         internal object Value { get; }
         public string GetStringValue() => Value as string;
-        public double GetDoubleValue() => Value is double d ? d : 0;
-        public int GetIntegerValue() => Value is int i ? i : 0;
-        public ElementId GetElementIdValue() => Value as ElementId;
     }
 
     public class ScheduleSortGroupField
@@ -216,7 +212,6 @@ namespace Autodesk.Revit.DB
         public bool IsFontBold { get; set; }
         internal TableCellStyleOverrideOptions OverrideOptions { get; private set; }
         public void SetCellStyleOverrideOptions(TableCellStyleOverrideOptions options) => OverrideOptions = options;
-        public TableCellStyleOverrideOptions GetCellStyleOverrideOptions() => OverrideOptions ?? new TableCellStyleOverrideOptions();
     }
 
     public class TableCellStyleOverrideOptions

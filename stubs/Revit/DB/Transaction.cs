@@ -30,17 +30,10 @@ namespace Autodesk.Revit.DB
     public class FailureHandlingOptions
     {
         internal bool ClearAfterRollback;
-        internal bool ForcedModalHandling = true;
 
         public FailureHandlingOptions SetClearAfterRollback(bool clearAfterRollback)
         {
             ClearAfterRollback = clearAfterRollback;
-            return this;
-        }
-
-        public FailureHandlingOptions SetForcedModalHandling(bool forcedModalHandling)
-        {
-            ForcedModalHandling = forcedModalHandling;
             return this;
         }
     }
@@ -61,9 +54,6 @@ namespace Autodesk.Revit.DB
 
         internal Document Document { get; }
         public string Name { get; set; }
-        public bool IsValidObject => true;
-        public bool HasStarted() => _status != TransactionStatus.Uninitialized;
-        public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
         public TransactionStatus GetStatus() => _status;
 
         internal TransactionStatus DoStart()
@@ -94,17 +84,9 @@ namespace Autodesk.Revit.DB
     {
         private FailureHandlingOptions _options = new FailureHandlingOptions();
 
-        public Transaction(Document document) : base(document, ScopeKind.Transaction, null) { }
         public Transaction(Document document, string name) : base(document, ScopeKind.Transaction, name) { }
 
         public TransactionStatus Start() => DoStart();
-
-        public TransactionStatus Start(string name)
-        {
-            Name = name;
-            return DoStart();
-        }
-
         public TransactionStatus Commit() => DoEnd(true);
         public TransactionStatus RollBack() => DoEnd(false);
         public FailureHandlingOptions GetFailureHandlingOptions() => _options;
@@ -121,19 +103,10 @@ namespace Autodesk.Revit.DB
 
     public class TransactionGroup : TransactionBase
     {
-        public TransactionGroup(Document document) : base(document, ScopeKind.Group, null) { }
         public TransactionGroup(Document document, string name) : base(document, ScopeKind.Group, name) { }
         public bool IsFailureHandlingForcedModal { get; set; } = true;
         public TransactionStatus Start() => DoStart();
-
-        public TransactionStatus Start(string name)
-        {
-            Name = name;
-            return DoStart();
-        }
-
         public TransactionStatus Assimilate() => DoEnd(true);
-        public TransactionStatus Commit() => DoEnd(true);
         public TransactionStatus RollBack() => DoEnd(false);
     }
 }

@@ -35,7 +35,6 @@ namespace Autodesk.Revit.UI
     public interface IExternalEventHandler
     {
         void Execute(UIApplication app);
-        string GetName();
     }
 
     // Raised events wait until the host raises Idling (UIApplication.RaiseIdling), then run once.
@@ -76,12 +75,5 @@ namespace Autodesk.Revit.UI
         {
             Pending.Clear();
         }
-    }
-}
-
-namespace Autodesk.Revit.UI.Events
-{
-    public class IdlingEventArgs : EventArgs
-    {
     }
 }

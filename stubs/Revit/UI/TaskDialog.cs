@@ -46,7 +46,6 @@ namespace Autodesk.Revit.UI
         public static List<TaskDialog> Shown { get; } = new List<TaskDialog>();
 
         public string Title { get; set; }
-        public string MainInstruction { get; set; }
         public string MainContent { get; set; }
         public TaskDialogIcon MainIcon { get; set; }
         public TaskDialogCommonButtons CommonButtons { get; set; }

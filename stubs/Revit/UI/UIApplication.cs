@@ -2,7 +2,6 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using Autodesk.Revit.UI.Events;
 using Autodesk.Windows;
 
 namespace Autodesk.Revit.UI
@@ -30,8 +29,8 @@ namespace Autodesk.Revit.UI
         }
     }
 
-    // A new UIControlledApplication starts a fresh session: it empties the AdWindows ribbon, the
-    // Idling subscribers and the raised external events.
+    // A new UIControlledApplication starts a fresh session: it empties the AdWindows ribbon and
+    // the raised external events.
     public class UIControlledApplication
     {
         private readonly Dictionary<string, List<RibbonPanel>> _panels = new Dictionary<string, List<RibbonPanel>>();
@@ -45,12 +44,6 @@ namespace Autodesk.Revit.UI
 
         public ControlledApplication ControlledApplication { get; }
         public IntPtr MainWindowHandle => IntPtr.Zero;
-
-        public event EventHandler<IdlingEventArgs> Idling
-        {
-            add => UIApplication.SessionIdling += value;
-            remove => UIApplication.SessionIdling -= value;
-        }
 
         public void CreateRibbonTab(string tabName)
         {
@@ -96,7 +89,6 @@ namespace Autodesk.Revit.UI
 
     public class UIApplication
     {
-        internal static EventHandler<IdlingEventArgs> SessionIdling;
         private UIDocument _activeUIDocument;
 
         public UIApplication(Application application)
@@ -124,12 +116,6 @@ namespace Autodesk.Revit.UI
         // What PostCommand recorded, in order; the stand-in cannot run Revit's own commands.
         public List<RevitCommandId> PostedCommands { get; } = new List<RevitCommandId>();
 
-        public event EventHandler<IdlingEventArgs> Idling
-        {
-            add => SessionIdling += value;
-            remove => SessionIdling -= value;
-        }
-
         public bool CanPostCommand(RevitCommandId commandId)
         {
             return commandId != null;
@@ -140,16 +126,14 @@ namespace Autodesk.Revit.UI
             PostedCommands.Add(commandId ?? throw new Exceptions.ArgumentException("The command id is null."));
         }
 
-        // Host side: Revit is idle; Idling subscribers run, then raised external events.
+        // Host side: Revit is idle; raised external events run.
         public void RaiseIdling()
         {
-            SessionIdling?.Invoke(this, new IdlingEventArgs());
             ExternalEvent.RunPending(this);
         }
 
         internal static void ResetSession()
         {
-            SessionIdling = null;
             ExternalEvent.Clear();
         }
     }
