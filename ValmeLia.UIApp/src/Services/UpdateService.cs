@@ -56,7 +56,7 @@ namespace ValmeLia.UIApp.Services
         {
             UpdateFileSerializable updateFile = null;
 
-            const string sourceVersion = "1.0.0";
+            const string sourceVersion = AppConfig.Version;
             if (ReadXmlServerFileForPossibleUpdate(out var updateFileServer))
             {
                 var sourceVersionValues = sourceVersion.Split('.');
@@ -164,7 +164,7 @@ namespace ValmeLia.UIApp.Services
         private void ShowUpdateDialog(UpdateFileSerializable updateFile)
         {
             var versionPending = _userService.GetPreference<string>(UserSetting.UpdateVersionPending);
-            if (!string.IsNullOrEmpty(versionPending) && CompareVersions(versionPending, "1.0.0"))
+            if (!string.IsNullOrEmpty(versionPending) && CompareVersions(versionPending, AppConfig.Version))
             {
                 var updateDelayed = _userService.GetPreference<DateTime>(UserSetting.UpdateDelayed);
                 if (DateTime.Now < updateDelayed)
@@ -191,13 +191,13 @@ namespace ValmeLia.UIApp.Services
             var versionUser = _userService.GetPreference<string>(UserSetting.Version);
             if (string.IsNullOrEmpty(versionUser))
             {
-                _userService.SetPreference(UserSetting.Version, "1.0.0");
+                _userService.SetPreference(UserSetting.Version, AppConfig.Version);
                 return false;
             }
 
-            if (!CompareVersions("1.0.0", versionUser))
+            if (!CompareVersions(AppConfig.Version, versionUser))
                 return false;
-            _userService.SetPreference(UserSetting.Version, "1.0.0");
+            _userService.SetPreference(UserSetting.Version, AppConfig.Version);
             ShowWhatsNewDialog();
             return true;
         }
