@@ -609,7 +609,7 @@ namespace ValmeLia.UIApp.Services
             // The split length is given in millimetres and converted to internal units here.
             var internalSplitLength = splitLen.FromMillimeters();
             var ptBreak = pt0.Add(vec.Multiply(internalSplitLength));
-            var trayId = BreakCableTray(cableTray.Document, cableTray.Id, ptBreak, 0);
+            var trayId = BreakCableTray(cableTray.Document, cableTray.Id, ptBreak, AppConfig.UnionWidth);
             var newCableTray = cableTray.Document.GetElement(trayId);
 
             if (createUnion)
@@ -683,7 +683,7 @@ namespace ValmeLia.UIApp.Services
                     continue;
                 }
 
-                var trayId = BreakCableTray(doc, curTray.Id, point, 0);
+                var trayId = BreakCableTray(doc, curTray.Id, point, AppConfig.UnionWidth);
                 var newCableTray = cableTray.Document.GetElement(trayId);
 
                 result.Add(newCableTray);
