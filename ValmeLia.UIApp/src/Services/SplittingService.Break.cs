@@ -12,8 +12,8 @@ namespace ValmeLia.UIApp.Services
     {
         /// <summary>
         /// Revit has no BreakCurve for cable trays, so the tray is cut here: it keeps the part from
-        /// its start to breakPoint, and a copy takes the rest up to the old end, with a gap of gapMillimeters
-        /// millimetres around breakPoint left for a union. A neighbour joined at the old end
+        /// its start to breakPoint, and a copy takes the rest up to the old end, with a gap of
+        /// gapMillimeters around breakPoint left for a union. A neighbour joined at the old end
         /// (connector 1), such as the union of an earlier cut further along, is handed over to the
         /// copy. The two parts are not joined. Returns the copy's id.
         /// </summary>
